@@ -1598,6 +1598,24 @@ namespace ApprovalAppNS
 			// aapt resource value: 0x7f020068
 			public const int ProPlanEditTextFFFFFF = 2130837608;
 			
+			// aapt resource value: 0x7f02006a
+			public const int check = 2130837610;
+			
+			// aapt resource value: 0x7f02006b
+			public const int checkbox_blue = 2130837611;
+			
+			// aapt resource value: 0x7f02006c
+			public const int checkbox_blue_reversed = 2130837612;
+			
+			// aapt resource value: 0x7f02006d
+			public const int ic_circle_item = 2130837613;
+			
+			// aapt resource value: 0x7f02006e
+			public const int ic_circle_item_on = 2130837614;
+			
+			// aapt resource value: 0x7f02006f
+			public const int unCkeck = 2130837615;
+			
 			/// <summary>
 			/// Refresh hook for drawable ids.
 			/// </summary>
@@ -2581,6 +2599,531 @@ namespace ApprovalAppNS
 			// aapt resource value: 0x7f0a001d
 			public const int wrap_content = 2131427357;
 			
+			// aapt resource value: 0x7f0b013f
+			public const int action_refresh = 2131427647;
+			
+			// aapt resource value: 0x7f0b0140
+			public const int actionRequirementsRefresh = 2131427648;
+			
+			// aapt resource value: 0x7f0b0141
+			public const int btnApp = 2131427649;
+			
+			// aapt resource value: 0x7f0b0142
+			public const int btnDen = 2131427650;
+			
+			// aapt resource value: 0x7f0b0143
+			public const int changeTranslatePassiveProgressBar = 2131427651;
+			
+			// aapt resource value: 0x7f0b0144
+			public const int content_LoginProcess = 2131427652;
+			
+			// aapt resource value: 0x7f0b0145
+			public const int contentLogged_TxtUserInfoUser = 2131427653;
+			
+			// aapt resource value: 0x7f0b0146
+			public const int contentNonLogged_BtnLogin = 2131427654;
+			
+			// aapt resource value: 0x7f0b0147
+			public const int contentNonLogged_LoginContainer = 2131427655;
+			
+			// aapt resource value: 0x7f0b0148
+			public const int contentNonLogged_TxtLogin = 2131427656;
+			
+			// aapt resource value: 0x7f0b0149
+			public const int contentNonLogged_TxtPass = 2131427657;
+			
+			// aapt resource value: 0x7f0b014a
+			public const int DateTextView = 2131427658;
+			
+			// aapt resource value: 0x7f0b014b
+			public const int DaysTextView = 2131427659;
+			
+			// aapt resource value: 0x7f0b014c
+			public const int DepartCisTextView = 2131427660;
+			
+			// aapt resource value: 0x7f0b014d
+			public const int DescriptionTextView = 2131427661;
+			
+			// aapt resource value: 0x7f0b014e
+			public const int EndTextView = 2131427662;
+			
+			// aapt resource value: 0x7f0b014f
+			public const int GLheader = 2131427663;
+			
+			// aapt resource value: 0x7f0b0150
+			public const int grid_layout_item = 2131427664;
+			
+			// aapt resource value: 0x7f0b0151
+			public const int gridLayout = 2131427665;
+			
+			// aapt resource value: 0x7f0b0152
+			public const int ib_Correct = 2131427666;
+			
+			// aapt resource value: 0x7f0b0153
+			public const int ib_NotCorrect = 2131427667;
+			
+			// aapt resource value: 0x7f0b0154
+			public const int ibActionN = 2131427668;
+			
+			// aapt resource value: 0x7f0b0155
+			public const int ibActionsAll = 2131427669;
+			
+			// aapt resource value: 0x7f0b0156
+			public const int ibActionsButtonsAccept = 2131427670;
+			
+			// aapt resource value: 0x7f0b0157
+			public const int ibActionsButtonsDecline = 2131427671;
+			
+			// aapt resource value: 0x7f0b0158
+			public const int ibActionsLeft = 2131427672;
+			
+			// aapt resource value: 0x7f0b0159
+			public const int ibActionsRight = 2131427673;
+			
+			// aapt resource value: 0x7f0b015a
+			public const int ibActionY = 2131427674;
+			
+			// aapt resource value: 0x7f0b015b
+			public const int ibApproveButton = 2131427675;
+			
+			// aapt resource value: 0x7f0b015c
+			public const int ibaTop = 2131427676;
+			
+			// aapt resource value: 0x7f0b015d
+			public const int ibBack = 2131427677;
+			
+			// aapt resource value: 0x7f0b015e
+			public const int ibClose = 2131427678;
+			
+			// aapt resource value: 0x7f0b015f
+			public const int ibDecline = 2131427679;
+			
+			// aapt resource value: 0x7f0b0160
+			public const int ibDeclineButton = 2131427680;
+			
+			// aapt resource value: 0x7f0b0161
+			public const int ibHeaderLeft = 2131427681;
+			
+			// aapt resource value: 0x7f0b0162
+			public const int ibHistory = 2131427682;
+			
+			// aapt resource value: 0x7f0b0163
+			public const int ibShowList = 2131427683;
+			
+			// aapt resource value: 0x7f0b0164
+			public const int ibTopHeaderBackButton = 2131427684;
+			
+			// aapt resource value: 0x7f0b0165
+			public const int IDTextView = 2131427685;
+			
+			// aapt resource value: 0x7f0b0166
+			public const int imgCarLease = 2131427686;
+			
+			// aapt resource value: 0x7f0b0167
+			public const int imgRowCheck = 2131427687;
+			
+			// aapt resource value: 0x7f0b0168
+			public const int ivCheck = 2131427688;
+			
+			// aapt resource value: 0x7f0b0169
+			public const int ivCheckVacationItem = 2131427689;
+			
+			// aapt resource value: 0x7f0b016a
+			public const int ivColor = 2131427690;
+			
+			// aapt resource value: 0x7f0b016b
+			public const int ivPhoto = 2131427691;
+			
+			// aapt resource value: 0x7f0b016c
+			public const int ivShowItem = 2131427692;
+			
+			// aapt resource value: 0x7f0b016d
+			public const int ivStatusVacationItem = 2131427693;
+			
+			// aapt resource value: 0x7f0b016e
+			public const int listView = 2131427694;
+			
+			// aapt resource value: 0x7f0b016f
+			public const int lla_message_logged_update = 2131427695;
+			
+			// aapt resource value: 0x7f0b0170
+			public const int LLResultsItem = 2131427696;
+			
+			// aapt resource value: 0x7f0b0171
+			public const int llResultsItem = 2131427697;
+			
+			// aapt resource value: 0x7f0b0172
+			public const int llTI = 2131427698;
+			
+			// aapt resource value: 0x7f0b0173
+			public const int logged_swipeRefreshLayout = 2131427699;
+			
+			// aapt resource value: 0x7f0b0174
+			public const int loginButton_BtnLekarskaProhlidka = 2131427700;
+			
+			// aapt resource value: 0x7f0b0175
+			public const int loginButton_BtnOznameniLekare = 2131427701;
+			
+			// aapt resource value: 0x7f0b0176
+			public const int loginButton_BtnTO = 2131427702;
+			
+			// aapt resource value: 0x7f0b0177
+			public const int loginButton_BtnVnitropodnikovka = 2131427703;
+			
+			// aapt resource value: 0x7f0b0178
+			public const int loginButton_Profil = 2131427704;
+			
+			// aapt resource value: 0x7f0b0179
+			public const int logintButton_BtnPPValidace = 2131427705;
+			
+			// aapt resource value: 0x7f0b017a
+			public const int logintButton_Logout = 2131427706;
+			
+			// aapt resource value: 0x7f0b017b
+			public const int lvItemList = 2131427707;
+			
+			// aapt resource value: 0x7f0b017c
+			public const int menu_logout = 2131427708;
+			
+			// aapt resource value: 0x7f0b017d
+			public const int menu_reload = 2131427709;
+			
+			// aapt resource value: 0x7f0b017e
+			public const int my_toolbarLogged = 2131427710;
+			
+			// aapt resource value: 0x7f0b017f
+			public const int NameTextView = 2131427711;
+			
+			// aapt resource value: 0x7f0b0180
+			public const int PlaceTextView = 2131427712;
+			
+			// aapt resource value: 0x7f0b0181
+			public const int progress_bar = 2131427713;
+			
+			// aapt resource value: 0x7f0b0182
+			public const int progressBar = 2131427714;
+			
+			// aapt resource value: 0x7f0b0183
+			public const int progressbar_marginRight = 2131427715;
+			
+			// aapt resource value: 0x7f0b0184
+			public const int ProPlanAgreeNumberTextView = 2131427716;
+			
+			// aapt resource value: 0x7f0b0185
+			public const int ProPlanInfoCenterAmountTextView = 2131427717;
+			
+			// aapt resource value: 0x7f0b0186
+			public const int ProPlanInfoCenterPerPiecePriceTextView = 2131427718;
+			
+			// aapt resource value: 0x7f0b0187
+			public const int ProPlanInfoCenterPieceAmountTextView = 2131427719;
+			
+			// aapt resource value: 0x7f0b0188
+			public const int ProPlanInfoDKPTextView = 2131427720;
+			
+			// aapt resource value: 0x7f0b0189
+			public const int ProPlanKopNoTextView = 2131427721;
+			
+			// aapt resource value: 0x7f0b018a
+			public const int ProPlanKopNumberTextView = 2131427722;
+			
+			// aapt resource value: 0x7f0b018b
+			public const int ProPlanKSMCostCenterNoTextView = 2131427723;
+			
+			// aapt resource value: 0x7f0b018c
+			public const int ProPlanKSMCostCenterTextView = 2131427724;
+			
+			// aapt resource value: 0x7f0b018d
+			public const int ProPlanKSMCostCenterTypeTextView = 2131427725;
+			
+			// aapt resource value: 0x7f0b018e
+			public const int ProPlanKSMDescTextView = 2131427726;
+			
+			// aapt resource value: 0x7f0b018f
+			public const int ProPlanKSMDetailTextView = 2131427727;
+			
+			// aapt resource value: 0x7f0b0190
+			public const int ProPlanKSMSubjectTextView = 2131427728;
+			
+			// aapt resource value: 0x7f0b0191
+			public const int ProPlanKSMTextView = 2131427729;
+			
+			// aapt resource value: 0x7f0b0192
+			public const int ProPlanNoTextView = 2131427730;
+			
+			// aapt resource value: 0x7f0b0193
+			public const int roomListView = 2131427731;
+			
+			// aapt resource value: 0x7f0b0194
+			public const int schedulerList = 2131427732;
+			
+			// aapt resource value: 0x7f0b0195
+			public const int StartTextView = 2131427733;
+			
+			// aapt resource value: 0x7f0b0196
+			public const int swipe_container = 2131427734;
+			
+			// aapt resource value: 0x7f0b0197
+			public const int textView_cnt_Ex = 2131427735;
+			
+			// aapt resource value: 0x7f0b0198
+			public const int textView_cnt_In = 2131427736;
+			
+			// aapt resource value: 0x7f0b0199
+			public const int textView_cnt_ozn = 2131427737;
+			
+			// aapt resource value: 0x7f0b019a
+			public const int textView_cnt_to = 2131427738;
+			
+			// aapt resource value: 0x7f0b019b
+			public const int toolbar_header = 2131427739;
+			
+			// aapt resource value: 0x7f0b019c
+			public const int toolbar_logged = 2131427740;
+			
+			// aapt resource value: 0x7f0b019d
+			public const int toolbarButton = 2131427741;
+			
+			// aapt resource value: 0x7f0b019e
+			public const int toolbarLogged = 2131427742;
+			
+			// aapt resource value: 0x7f0b019f
+			public const int toolbarWrapper = 2131427743;
+			
+			// aapt resource value: 0x7f0b01a0
+			public const int tv_FurloughAddition = 2131427744;
+			
+			// aapt resource value: 0x7f0b01a1
+			public const int tv_FurloughDate = 2131427745;
+			
+			// aapt resource value: 0x7f0b01a2
+			public const int tv_FurloughDays = 2131427746;
+			
+			// aapt resource value: 0x7f0b01a3
+			public const int tv_FurloughDepart = 2131427747;
+			
+			// aapt resource value: 0x7f0b01a4
+			public const int tv_FurloughEnd = 2131427748;
+			
+			// aapt resource value: 0x7f0b01a5
+			public const int tv_FurloughFullName = 2131427749;
+			
+			// aapt resource value: 0x7f0b01a6
+			public const int tv_FurloughID = 2131427750;
+			
+			// aapt resource value: 0x7f0b01a7
+			public const int tv_FurloughPlace = 2131427751;
+			
+			// aapt resource value: 0x7f0b01a8
+			public const int tv_FurloughStart = 2131427752;
+			
+			// aapt resource value: 0x7f0b01a9
+			public const int tv_message_logged_curAppVersion = 2131427753;
+			
+			// aapt resource value: 0x7f0b01aa
+			public const int tv_message_logged_remAppVersion = 2131427754;
+			
+			// aapt resource value: 0x7f0b01ab
+			public const int tv_TravelDate = 2131427755;
+			
+			// aapt resource value: 0x7f0b01ac
+			public const int tv_TravelEndTo = 2131427756;
+			
+			// aapt resource value: 0x7f0b01ad
+			public const int tv_TravelFrom = 2131427757;
+			
+			// aapt resource value: 0x7f0b01ae
+			public const int tv_TravelWorkplace = 2131427758;
+			
+			// aapt resource value: 0x7f0b01af
+			public const int tvDateEnd = 2131427759;
+			
+			// aapt resource value: 0x7f0b01b0
+			public const int tvDateStart = 2131427760;
+			
+			// aapt resource value: 0x7f0b01b1
+			public const int tvDepartCis = 2131427761;
+			
+			// aapt resource value: 0x7f0b01b2
+			public const int tvDepartPlace = 2131427762;
+			
+			// aapt resource value: 0x7f0b01b3
+			public const int tvDepartType = 2131427763;
+			
+			// aapt resource value: 0x7f0b01b4
+			public const int tvEnd = 2131427764;
+			
+			// aapt resource value: 0x7f0b01b5
+			public const int tvEndPlace = 2131427765;
+			
+			// aapt resource value: 0x7f0b01b6
+			public const int tvEndTime = 2131427766;
+			
+			// aapt resource value: 0x7f0b01b7
+			public const int tvHeaderTitle = 2131427767;
+			
+			// aapt resource value: 0x7f0b01b8
+			public const int tvID = 2131427768;
+			
+			// aapt resource value: 0x7f0b01b9
+			public const int tvName = 2131427769;
+			
+			// aapt resource value: 0x7f0b01ba
+			public const int tvNoDetails = 2131427770;
+			
+			// aapt resource value: 0x7f0b01bb
+			public const int tvNumItems = 2131427771;
+			
+			// aapt resource value: 0x7f0b01bc
+			public const int tvPlaceEnd = 2131427772;
+			
+			// aapt resource value: 0x7f0b01bd
+			public const int tvPlaceStart = 2131427773;
+			
+			// aapt resource value: 0x7f0b01be
+			public const int tvPrices = 2131427774;
+			
+			// aapt resource value: 0x7f0b01bf
+			public const int tvPurpose = 2131427775;
+			
+			// aapt resource value: 0x7f0b01c0
+			public const int tvResidence = 2131427776;
+			
+			// aapt resource value: 0x7f0b01c1
+			public const int tvStart = 2131427777;
+			
+			// aapt resource value: 0x7f0b01c2
+			public const int tvToolBarStr = 2131427778;
+			
+			// aapt resource value: 0x7f0b01c3
+			public const int tvTotal = 2131427779;
+			
+			// aapt resource value: 0x7f0b01c4
+			public const int tvTotalCatering = 2131427780;
+			
+			// aapt resource value: 0x7f0b01c5
+			public const int tvTotalCosts = 2131427781;
+			
+			// aapt resource value: 0x7f0b01c6
+			public const int tvTotalFare = 2131427782;
+			
+			// aapt resource value: 0x7f0b01c7
+			public const int tvTotalLodging = 2131427783;
+			
+			// aapt resource value: 0x7f0b01c8
+			public const int txt_empty_result = 2131427784;
+			
+			// aapt resource value: 0x7f0b01c9
+			public const int txtActivityT = 2131427785;
+			
+			// aapt resource value: 0x7f0b01ca
+			public const int txtActivityV = 2131427786;
+			
+			// aapt resource value: 0x7f0b01cb
+			public const int txtAmountItemV = 2131427787;
+			
+			// aapt resource value: 0x7f0b01cc
+			public const int txtAppVersion = 2131427788;
+			
+			// aapt resource value: 0x7f0b01cd
+			public const int txtCONoteV = 2131427789;
+			
+			// aapt resource value: 0x7f0b01ce
+			public const int txtCreatedTimeV = 2131427790;
+			
+			// aapt resource value: 0x7f0b01cf
+			public const int txtCustomerNameV = 2131427791;
+			
+			// aapt resource value: 0x7f0b01d0
+			public const int txtDetailItemV = 2131427792;
+			
+			// aapt resource value: 0x7f0b01d1
+			public const int txtDocNumV = 2131427793;
+			
+			// aapt resource value: 0x7f0b01d2
+			public const int txtEmployee = 2131427794;
+			
+			// aapt resource value: 0x7f0b01d3
+			public const int txtEmptyResult = 2131427795;
+			
+			// aapt resource value: 0x7f0b01d4
+			public const int txtFOVCisloV = 2131427796;
+			
+			// aapt resource value: 0x7f0b01d5
+			public const int txtFOVNameV = 2131427797;
+			
+			// aapt resource value: 0x7f0b01d6
+			public const int txtHoliday = 2131427798;
+			
+			// aapt resource value: 0x7f0b01d7
+			public const int txtKSMCodeItemV = 2131427799;
+			
+			// aapt resource value: 0x7f0b01d8
+			public const int txtLocation = 2131427800;
+			
+			// aapt resource value: 0x7f0b01d9
+			public const int txtNameItemV = 2131427801;
+			
+			// aapt resource value: 0x7f0b01da
+			public const int txtNameV = 2131427802;
+			
+			// aapt resource value: 0x7f0b01db
+			public const int txtPriceItemV = 2131427803;
+			
+			// aapt resource value: 0x7f0b01dc
+			public const int txtRange = 2131427804;
+			
+			// aapt resource value: 0x7f0b01dd
+			public const int txtRequirementAmountV = 2131427805;
+			
+			// aapt resource value: 0x7f0b01de
+			public const int txtRequirementsEmptyResult = 2131427806;
+			
+			// aapt resource value: 0x7f0b01df
+			public const int txtRequirementTypeV = 2131427807;
+			
+			// aapt resource value: 0x7f0b01e0
+			public const int txtRowClient = 2131427808;
+			
+			// aapt resource value: 0x7f0b01e1
+			public const int txtRowCOName = 2131427809;
+			
+			// aapt resource value: 0x7f0b01e2
+			public const int txtRowCOType = 2131427810;
+			
+			// aapt resource value: 0x7f0b01e3
+			public const int txtRowDateTime = 2131427811;
+			
+			// aapt resource value: 0x7f0b01e4
+			public const int txtRowDesc = 2131427812;
+			
+			// aapt resource value: 0x7f0b01e5
+			public const int txtRowPriceWONDPH = 2131427813;
+			
+			// aapt resource value: 0x7f0b01e6
+			public const int txtRowTitle = 2131427814;
+			
+			// aapt resource value: 0x7f0b01e7
+			public const int txtSubtitle = 2131427815;
+			
+			// aapt resource value: 0x7f0b01e8
+			public const int txtSwipeModuleName = 2131427816;
+			
+			// aapt resource value: 0x7f0b01e9
+			public const int txtTime = 2131427817;
+			
+			// aapt resource value: 0x7f0b01ea
+			public const int txtTitleSchdulerList = 2131427818;
+			
+			// aapt resource value: 0x7f0b01eb
+			public const int txtTopHeaderTitle = 2131427819;
+			
+			// aapt resource value: 0x7f0b01ec
+			public const int txtValueItemV = 2131427820;
+			
+			// aapt resource value: 0x7f0b01ed
+			public const int txtViewTitle = 2131427821;
+			
 			/// <summary>
 			/// Refresh hook for view ids.
 			/// </summary>
@@ -2813,6 +3356,60 @@ namespace ApprovalAppNS
 			// aapt resource value: 0x7f030037
 			public const int TravelOrderRowListView_item = 2130903095;
 			
+			// aapt resource value: 0x7f030038
+			public const int dialog_FurloughInfo_layout = 2130903096;
+			
+			// aapt resource value: 0x7f030039
+			public const int dialog_TravelOrderInfo_layout = 2130903097;
+			
+			// aapt resource value: 0x7f03003a
+			public const int FurloughActivity = 2130903098;
+			
+			// aapt resource value: 0x7f03003b
+			public const int FurloughAdapter = 2130903099;
+			
+			// aapt resource value: 0x7f03003c
+			public const int ItemFurloughDetailLayout = 2130903100;
+			
+			// aapt resource value: 0x7f03003d
+			public const int ItemP04InternalDetailLayout = 2130903101;
+			
+			// aapt resource value: 0x7f03003e
+			public const int ItemsP04InternalDetailRow = 2130903102;
+			
+			// aapt resource value: 0x7f03003f
+			public const int ItemsP04InternalRow = 2130903103;
+			
+			// aapt resource value: 0x7f030040
+			public const int list_item_travel_order2 = 2130903104;
+			
+			// aapt resource value: 0x7f030041
+			public const int list_items_travel_order_items2 = 2130903105;
+			
+			// aapt resource value: 0x7f030042
+			public const int message_logged = 2130903106;
+			
+			// aapt resource value: 0x7f030043
+			public const int message_not_logged = 2130903107;
+			
+			// aapt resource value: 0x7f030044
+			public const int p04_requirement = 2130903108;
+			
+			// aapt resource value: 0x7f030045
+			public const int p04_requirement_detail = 2130903109;
+			
+			// aapt resource value: 0x7f030046
+			public const int p04_requirement_detail_row = 2130903110;
+			
+			// aapt resource value: 0x7f030047
+			public const int ProPlanListView = 2130903111;
+			
+			// aapt resource value: 0x7f030048
+			public const int ProPlanRequirementsListViewItem = 2130903112;
+			
+			// aapt resource value: 0x7f030049
+			public const int TravelOrderListTemplate = 2130903113;
+			
 			/// <summary>
 			/// Refresh hook for layout ids.
 			/// </summary>
@@ -2848,6 +3445,30 @@ namespace ApprovalAppNS
 			
 			// aapt resource value: 0x7f0e0003
 			public const int proPlanValidaceUkolActionsMenu = 2131558403;
+			
+			// aapt resource value: 0x7f0d0004
+			public const int menu_logout = 2131558404;
+			
+			// aapt resource value: 0x7f0d0005
+			public const int menu_main = 2131558405;
+			
+			// aapt resource value: 0x7f0d0006
+			public const int my_additional_menu_requirements = 2131558406;
+			
+			// aapt resource value: 0x7f0d0007
+			public const int overview_menu = 2131558407;
+			
+			// aapt resource value: 0x7f0d0008
+			public const int title_activity_p04_requirement = 2131558408;
+			
+			// aapt resource value: 0x7f0d0009
+			public const int title_activity_p04_requirement_detail = 2131558409;
+			
+			// aapt resource value: 0x7f0d000a
+			public const int toolbar_menu_reload = 2131558410;
+			
+			// aapt resource value: 0x7f0d000b
+			public const int toolbarActions = 2131558411;
 			
 			/// <summary>
 			/// Refresh hook for menu ids.
@@ -2998,6 +3619,165 @@ namespace ApprovalAppNS
 			
 			// aapt resource value: 0x7f05001a
 			public const int yearTitle = 2131034138;
+			
+			// aapt resource value: 0x7f05002a
+			public const int actionOK = 2131034154;
+			
+			// aapt resource value: 0x7f05002b
+			public const int alert_dialog_common_negative = 2131034155;
+			
+			// aapt resource value: 0x7f05002c
+			public const int alert_dialog_common_positive = 2131034156;
+			
+			// aapt resource value: 0x7f05002d
+			public const int alert_dialog_item_decline_edittext_error_prompt = 2131034157;
+			
+			// aapt resource value: 0x7f05002e
+			public const int alert_dialog_item_decline_edittext_hint = 2131034158;
+			
+			// aapt resource value: 0x7f05002f
+			public const int alert_dialog_item_decline_title = 2131034159;
+			
+			// aapt resource value: 0x7f050030
+			public const int alert_dialog_simple_confirm = 2131034160;
+			
+			// aapt resource value: 0x7f050031
+			public const int alert_sureToApprove_Notes = 2131034161;
+			
+			// aapt resource value: 0x7f050032
+			public const int alert_sureToApproveAll_Notes = 2131034162;
+			
+			// aapt resource value: 0x7f050033
+			public const int alert_sureToReject_Notes = 2131034163;
+			
+			// aapt resource value: 0x7f050034
+			public const int alertDialogApproveMessage = 2131034164;
+			
+			// aapt resource value: 0x7f050035
+			public const int alertDialogDeclineAllMessage = 2131034165;
+			
+			// aapt resource value: 0x7f050036
+			public const int alertDialogReasonError = 2131034166;
+			
+			// aapt resource value: 0x7f050037
+			public const int alertDialogReasonForDecline = 2131034167;
+			
+			// aapt resource value: 0x7f050038
+			public const int alertDialogReasonHint = 2131034168;
+			
+			// aapt resource value: 0x7f050039
+			public const int app_name = 2131034169;
+			
+			// aapt resource value: 0x7f05003a
+			public const int button_cancel = 2131034170;
+			
+			// aapt resource value: 0x7f05003b
+			public const int button_no = 2131034171;
+			
+			// aapt resource value: 0x7f05003c
+			public const int button_ok = 2131034172;
+			
+			// aapt resource value: 0x7f05003d
+			public const int button_yes = 2131034173;
+			
+			// aapt resource value: 0x7f05003e
+			public const int cancel = 2131034174;
+			
+			// aapt resource value: 0x7f05003f
+			public const int dialogApproveBody = 2131034175;
+			
+			// aapt resource value: 0x7f050040
+			public const int dialogApproveConfirm = 2131034176;
+			
+			// aapt resource value: 0x7f050041
+			public const int dialogApproveEnd = 2131034177;
+			
+			// aapt resource value: 0x7f050042
+			public const int dialogDenyBody = 2131034178;
+			
+			// aapt resource value: 0x7f050043
+			public const int dialogDenyReason = 2131034179;
+			
+			// aapt resource value: 0x7f050044
+			public const int errorMissingReason = 2131034180;
+			
+			// aapt resource value: 0x7f050045
+			public const int furloughActivityName = 2131034181;
+			
+			// aapt resource value: 0x7f050046
+			public const int hint_reason = 2131034182;
+			
+			// aapt resource value: 0x7f050047
+			public const int market_uri = 2131034183;
+			
+			// aapt resource value: 0x7f050048
+			public const int message_err_connection_not_completed = 2131034184;
+			
+			// aapt resource value: 0x7f050049
+			public const int message_err_login_and_password_reqired = 2131034185;
+			
+			// aapt resource value: 0x7f05004a
+			public const int message_err_login_incorect = 2131034186;
+			
+			// aapt resource value: 0x7f05004b
+			public const int module_proPlan = 2131034187;
+			
+			// aapt resource value: 0x7f05004c
+			public const int no = 2131034188;
+			
+			// aapt resource value: 0x7f05004d
+			public const int noInternetConnection = 2131034189;
+			
+			// aapt resource value: 0x7f05004e
+			public const int notChecked = 2131034190;
+			
+			// aapt resource value: 0x7f05004f
+			public const int ok = 2131034191;
+			
+			// aapt resource value: 0x7f050050
+			public const int parseError = 2131034192;
+			
+			// aapt resource value: 0x7f050051
+			public const int proPlanTitle = 2131034193;
+			
+			// aapt resource value: 0x7f050052
+			public const int reason = 2131034194;
+			
+			// aapt resource value: 0x7f050053
+			public const int text_needToFillHint = 2131034195;
+			
+			// aapt resource value: 0x7f050054
+			public const int title_notes_hint = 2131034196;
+			
+			// aapt resource value: 0x7f050055
+			public const int title_requirements = 2131034197;
+			
+			// aapt resource value: 0x7f050056
+			public const int txtAreYouSureApprove = 2131034198;
+			
+			// aapt resource value: 0x7f050057
+			public const int txtAreYouSureDecline = 2131034199;
+			
+			// aapt resource value: 0x7f050058
+			public const int txtAreYouSureTerminate = 2131034200;
+			
+			// aapt resource value: 0x7f050059
+			public const int warning = 2131034201;
+			
+			// aapt resource value: 0x7f05005a
+			public const int warning_act_need_reason = 2131034202;
+			
+			// aapt resource value: 0x7f05005b
+			public const int warning_approve_all_confirm = 2131034203;
+			
+			// aapt resource value: 0x7f05005c
+			public const int warning_approve_confirm = 2131034204;
+			
+			// aapt resource value: 0x7f05005d
+			public const int warning_unapprove_confirm = 2131034205;
+			
+			// aapt resource value: 0x7f05005e
+			public const int yes = 2131034206;
 			
 			/// <summary>
 			/// Refresh hook for string ids.

@@ -18,7 +18,10 @@ namespace MobileDataAccess.Service
     /// </summary>
     public class MobileAPIService
     {
-        const string URL_DOMAIN = "https://mobile-test.example/";
+        /// <summary>
+        /// The service's address: the APPROVAL_SERVICE_URL setting, or the address written here.
+        /// </summary>
+        static string URL_DOMAIN => Environment.GetEnvironmentVariable("APPROVAL_SERVICE_URL") ?? "https://mobile-test.example/";
         MobileDataAccess.Interface.IUser user;
 
 

@@ -15,7 +15,6 @@ namespace ApprovalAppNS.cynelor.p04internal
     using System;
     using System.Collections.Generic;
     using Android.Views;
-    using ApprovalAppNS.cynelor.p03attachments;
     using Android.Support.V4.Widget;
     using Newtonsoft.Json;
     using Toolbar = Android.Support.V7.Widget.Toolbar;

@@ -7,7 +7,6 @@ using Android.Support.V7.Widget;
 using Newtonsoft.Json;
 using Android.Content;
 using MobileDataAccess.JSON;
-using cz.cynelor.approvalApp;
 using System.Collections.Generic;
 using Android.Support.V4.Widget;
 using System;
@@ -17,7 +16,7 @@ using MobileDataAccess.Service;
 using Exception = System.Exception;
 using ApprovalAppNS.cynelor.Helpers;
 using System.Threading.Tasks;
-using MobileDataAccess.Exception;
+using MobileDataAccess.Exceptions;
 using MobileDataAccess.Model;
 using AlertDialog = Android.App.AlertDialog;
 

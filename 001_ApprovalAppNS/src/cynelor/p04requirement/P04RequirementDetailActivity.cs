@@ -9,7 +9,6 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using cz.cynelor.approvalApp;
 using MobileDataAccess.JSON;
 using Newtonsoft.Json;
 using Android.Support.V4.Widget;
@@ -22,9 +21,7 @@ using MobileDataAccess.Interface;
 using MobileDataAccess.Service;
 using Android.Views.Animations;
 using MobileDataAccess.Model;
-using MobileDataAccess.Constants;
 using Java.Lang;
-using MobileDataAccess.Exception.WebserviceResponse;
 using ApprovalAppNS.cynelor.Helpers;
 using AlertDialog = Android.App.AlertDialog;
 

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Android.App;
+using Android.Views;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ApprovalApp.Tests
+{
+    /// <summary>
+    /// The app started on the stand-in device against a fresh stand-in approvals service with the
+    /// seed data (changed by the test where it says so).
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        readonly WebApplication service;
+
+        public Phone(Action<JsonNode> changeSeed = null)
+        {
+            string seed = Path.Combine(AppContext.BaseDirectory, "seed.json");
+            if (changeSeed != null)
+            {
+                var data = JsonNode.Parse(File.ReadAllText(seed));
+                changeSeed(data);
+                seed = Path.GetTempFileName();
+                File.WriteAllText(seed, data.ToJsonString());
+            }
+            service = ApprovalService.ApprovalServiceHost.Create(seed, "http://127.0.0.1:0");
+            service.StartAsync().Wait();
+            Url = service.Urls.First() + "/";
+            Environment.SetEnvironmentVariable("APPROVAL_SERVICE_URL", Url);
+            Device.Start(typeof(ApprovalAppNS.Resource).Assembly);
+        }
+
+        public string Url { get; }
+        public string Screen { get; private set; }
+
+        /// <summary>Runs typed commands; the app must not crash on any of them.</summary>
+        public string Do(params string[] commands)
+        {
+            foreach (var command in commands)
+            {
+                Screen = Device.Execute(command);
+                Assert.Empty(Device.Crashes);
+            }
+            return Screen;
+        }
+
+        public Phone LogIn(string login = "novak", string password = "heslo123")
+        {
+            Do("type contentNonLogged_TxtLogin " + login, "type contentNonLogged_TxtPass " + password, "tap contentNonLogged_BtnLogin");
+            return this;
+        }
+
+        public T View<T>(string id) where T : View { return Device.Find<T>(id); }
+
+        public string Text(string id) { return View<Android.Widget.TextView>(id).Text; }
+
+        public string Activity { get { return Device.Top?.GetType().Name; } }
+
+        public void Dispose()
+        {
+            service.StopAsync().Wait();
+            service.DisposeAsync().AsTask().Wait();
+        }
+    }
+}
