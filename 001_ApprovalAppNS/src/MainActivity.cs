@@ -311,14 +311,10 @@ namespace ApprovalAppNS
                         {
                             var linlayUpdateArea = FindViewById<LinearLayout>(Resource.Id.lla_message_logged_update);
                             linlayUpdateArea.Visibility = Android.Views.ViewStates.Visible;
-                            // A handler is added on every refresh that finds a newer version, so
-                            // after n refreshes one tap opens the store n times.
-                            linlayUpdateArea.Click += (object e, EventArgs a) =>
-                            {
-                                var androidUri = Android.Net.Uri.Parse(GetString(Resource.String.market_uri));
-                                var intent = new Intent(Intent.ActionView, androidUri);
-                                StartActivity(intent);
-                            };
+                            // Removing the handler first keeps a single subscription however many
+                            // refreshes find a newer version, so one tap opens the store once.
+                            linlayUpdateArea.Click -= linlayUpdateArea_Click;
+                            linlayUpdateArea.Click += linlayUpdateArea_Click;
                             FindViewById<TextView>(Resource.Id.tv_message_logged_curAppVersion).SetText(Html.FromHtml("Současná verze aplikace:<br /><b>" +
                                 String.Format("{0}.{1}.{2}.{3}",
                                 androidVer.Major,
@@ -348,6 +344,13 @@ namespace ApprovalAppNS
             // worker's UI callback clears it again.
             swipeContainer.Refreshing = true;
 
+        }
+
+        void linlayUpdateArea_Click(object sender, EventArgs e)
+        {
+            var androidUri = Android.Net.Uri.Parse(GetString(Resource.String.market_uri));
+            var intent = new Intent(Intent.ActionView, androidUri);
+            StartActivity(intent);
         }
 
         /// <summary>
@@ -387,6 +390,8 @@ namespace ApprovalAppNS
                         user.RESTLogin(data);
                         if (user.Logged)
                         {
+                            // Kept for the login prefill and the saved instance state.
+                            mUserStateClass = new UserState(user) { Login = mTxtLogin.Text };
                             SetContentViewAsLoggedUser();
                         }
                     }
@@ -418,6 +423,8 @@ namespace ApprovalAppNS
                     // Logs out the shared User first, so OnResume stops fetching after the layout
                     // switches back to the login form.
                     user.Logout();
+                    // Expired, so a recreated activity does not log in again from saved state.
+                    mUserStateClass.loginTo = DateTime.MinValue;
                     SetContentViewAsUnLoggedUser();
                     break;
             }
