@@ -220,11 +220,11 @@ namespace ApprovalAppNS.cynelor.p04internal
 
                     try
                     {
-                        P04ReqModel model = new P04ReqModel() { Decision = decision, Reason = reason };
+                        P04IntModel model = new P04IntModel() { Decision = decision, Reason = reason };
                         // Ids is a list, but only this one request ID is sent.
                         model.Ids.Add(id);
 
-                        var task = mobileAPIService.CallSetP04Requirement(model);
+                        var task = mobileAPIService.CallSetP04Internal(model);
 
                         JSONReturnSetCollections results = await task;
                         // After await the task has completed, so results must be non-null for the
