@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Android.App;
 using Android.Views;
 using Microsoft.AspNetCore.Builder;
+using MobileDataAccess.Service;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,6 +22,7 @@ namespace ApprovalApp.Tests
 
         public Phone(Action<JsonNode> changeSeed = null)
         {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             string seed = Path.Combine(AppContext.BaseDirectory, "seed.json");
             if (changeSeed != null)
             {
@@ -55,6 +57,19 @@ namespace ApprovalApp.Tests
             Do("type contentNonLogged_TxtLogin " + login, "type contentNonLogged_TxtPass " + password, "tap contentNonLogged_BtnLogin");
             return this;
         }
+
+        /// <summary>Logs in and taps the dashboard button that opens a list.</summary>
+        public Phone Open(string button, string login = "novak", string password = "heslo123")
+        {
+            LogIn(login, password);
+            Do("tap " + button);
+            return this;
+        }
+
+        /// <summary>Decides pending items straight through the service client, as another device would.</summary>
+        public MobileAPIService Service { get { return new MobileAPIService((ApprovalAppNS.User)Device.Application); } }
+
+        public string String(int resId) { return Device.Application.GetString(resId); }
 
         public T View<T>(string id) where T : View { return Device.Find<T>(id); }
 
