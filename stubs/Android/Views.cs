@@ -63,6 +63,7 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context) { }
 
         public void AddView(View child) { Children.Add(child); }
+        public int ChildCount { get { return Children.Count; } }
 
         public override View FindViewById(int id)
         {
