@@ -1,0 +1,123 @@
+using System.Linq;
+using ApprovalAppNS;
+using MobileDataAccess.Model;
+using Xunit;
+
+namespace ApprovalApp.Tests
+{
+    public class P04RequirementTests
+    {
+        static Phone Open(string login = "novak", string password = "heslo123")
+        {
+            return new Phone().Open("loginButton_BtnLekarskaProhlidka", login, password);
+        }
+
+        [Fact]
+        public void TheListShowsThePendingRequirementsAndReloads()
+        {
+            using var phone = Open();
+            Assert.Contains("row 0: [unCkeck] | [image] | P04-2016-0412 | Tonery a kancelářský papír | Marie Dvořáková | 05.04.2016 09:30 | NS | Oddělení informatiky | 12,500 CZK", phone.Screen);
+            Assert.Contains("row 1: [unCkeck] | [image] | P04-2016-0419 |", phone.Screen);
+
+            phone.Service.CallSetP04Requirement(new P04ReqModel { Ids = { "REQ3001" }, Decision = true }).Wait();
+            Assert.Contains("lvItemList: 1 rows", phone.Do("refresh"));
+            phone.Service.CallSetP04Requirement(new P04ReqModel { Ids = { "REQ3002" }, Decision = true }).Wait();
+            Assert.Contains("lvItemList: 0 rows", phone.Do("menu action_refresh"));
+            Assert.Contains("txt_empty_result", phone.Screen);
+
+            phone.Do("tap ibBack");
+            Assert.Equal("MainActivity", phone.Activity);
+        }
+
+        [Fact]
+        public void ALongPressTogglesTheCheck()
+        {
+            using var phone = Open();
+            Assert.Contains("row 0: [check]", phone.Do("hold 0"));
+            Assert.Contains("row 0: [unCkeck]", phone.Do("hold 0"));
+        }
+
+        [Fact]
+        public void ApproveSendsTheCheckedRequirements()
+        {
+            using var phone = Open();
+            Assert.Contains("toast: " + phone.String(Resource.String.notChecked), phone.Do("tap ibActionY"));
+            Assert.DoesNotContain("dialog:", phone.Screen);
+
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_approve_confirm), phone.Do("hold 1", "tap ibActionY"));
+            string screen = phone.Do("yes");
+
+            Assert.Contains("toast:  | 0:Požadavek REQ3002 byl schválen.", screen);
+            Assert.Contains("lvItemList: 1 rows", screen);
+            phone.Do("tap ibBack");
+            Assert.Equal("1", phone.Text("textView_cnt_In"));
+        }
+
+        [Fact]
+        public void DeclineAsksForAReasonAndSendsIt()
+        {
+            using var phone = Open();
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_unapprove_confirm), phone.Do("hold 0", "tap ibActionN"));
+
+            string screen = phone.Do("yes");
+            Assert.Contains("toast: " + phone.String(Resource.String.warning_act_need_reason), screen);
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_unapprove_confirm), screen);
+
+            screen = phone.Do("type Mimo rozpočet", "yes");
+            Assert.Contains("0:Požadavek REQ3001 byl zamítnut, důvod: Mimo rozpočet", screen);
+            Assert.Contains("lvItemList: 1 rows", screen);
+        }
+
+        [Fact]
+        public void ApproveAllSendsEveryListedRequirement()
+        {
+            using var phone = Open();
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_approve_all_confirm), phone.Do("tap ibaTop"));
+            string screen = phone.Do("yes");
+            Assert.Contains("0:Požadavek REQ3001 byl schválen. | 1:Požadavek REQ3002 byl schválen.", screen);
+            Assert.Contains("lvItemList: 0 rows", screen);
+        }
+
+        [Fact]
+        public void TheDetailShowsTheRequirementWithItsItemsAndApprovesIt()
+        {
+            using var phone = Open();
+            string screen = phone.Do("row 0");
+            Assert.Equal(new[] { "P04-2016-0412", "05.04.2016 09:30", "12,500 CZK", "Marie Dvořáková", "Tonery a kancelářský papír", "Nákup materiálu", "50012", "Oddělení informatiky", "Doplnění zásob na 2. čtvrtletí" },
+                new[] { "txtDocNumV", "txtCreatedTimeV", "txtRequirementAmountV", "txtCustomerNameV", "txtNameV", "txtRequirementTypeV", "txtFOVCisloV", "txtFOVNameV", "txtCONoteV" }.Select(phone.Text));
+            Assert.Contains("txtKSMCodeItemV: KSMCode: KSM-2210\ntxtNameItemV: Toner HP CF280X\ntxtDetailItemV: Černý toner pro tiskárny LaserJet Pro 400\ntxtPriceItemV: 10,000 CZK\ntxtValueItemV: 2,500 CZK / ks\ntxtAmountItemV: 4 ks", screen.Replace("\r", ""));
+            Assert.DoesNotContain("txt_empty_result", screen);
+
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_approve_confirm), phone.Do("tap ibActionY"));
+            screen = phone.Do("yes");
+            Assert.Contains("toast: Požadavek REQ3001 byl schválen.", screen);
+            Assert.Contains("lvItemList: 1 rows", screen);
+        }
+
+        [Fact]
+        public void TheDetailWithoutItemsShowsTheEmptyTextAndRejects()
+        {
+            using var phone = Open();
+            Assert.Contains("txt_empty_result", phone.Do("row 1"));
+
+            phone.Do("tap ibActionN");
+            string screen = phone.Do("yes");
+            Assert.Contains("toast: " + phone.String(Resource.String.warning_act_need_reason), screen);
+            Assert.Contains("dialog: " + phone.String(Resource.String.warning_unapprove_confirm), screen);
+
+            screen = phone.Do("type Duplicitní požadavek", "yes");
+            Assert.Contains("toast: Požadavek REQ3002 byl zamítnut, důvod: Duplicitní požadavek", screen);
+            Assert.Equal("P04RequirementActivity", phone.Activity);
+
+            phone.Do("row 0", "tap ibBack");
+            Assert.Equal("P04RequirementActivity", phone.Activity);
+        }
+
+        [Fact]
+        public void RotatingTheListKeepsItsRows()
+        {
+            using var phone = Open();
+            Assert.Contains("lvItemList: 2 rows", phone.Do("rotate"));
+        }
+    }
+}
