@@ -260,7 +260,7 @@ namespace Android.App
                     return null;
                 case "menu":
                     var toolbar = (top as ActionBarActivity)?.SupportToolbar ?? throw new CommandException("no toolbar");
-                    int itemId = Resources.Id(arg);
+                    int itemId = IdOf(arg);
                     var item = MenuItems(top).FirstOrDefault(i => i.ItemId == itemId) ?? throw new CommandException("no menu item " + arg);
                     toolbar.ClickItem(item);
                     return null;
@@ -290,8 +290,15 @@ namespace Android.App
         static View VisibleView(Activity top, string idName)
         {
             if (OpenDialog != null) throw new CommandException("a dialog is open; answer yes or no");
-            return Visible(top.Content).FirstOrDefault(v => v.Id != 0 && v.Id == Resources.Id(idName))
+            int id = IdOf(idName);
+            return Visible(top.Content).FirstOrDefault(v => v.Id != 0 && v.Id == id)
                 ?? throw new CommandException("no visible view " + idName);
+        }
+
+        static int IdOf(string idName)
+        {
+            try { return Resources.Id(idName); }
+            catch (KeyNotFoundException) { throw new CommandException("no id " + idName); }
         }
 
         static IEnumerable<IMenuItem> MenuItems(Activity top)
@@ -331,7 +338,7 @@ namespace Android.App
                     for (int i = 0; i < count; i++)
                         output.AppendLine($"  row {i}: " + string.Join(" | ", Visible(list.RowView(i)).Select(Describe).Where(d => d != null)));
                 }
-                else if (view.Id != 0 && !IsInList(view, top.Content))
+                else if (view.Id != 0)
                 {
                     output.AppendLine(Resources.Name(Resources.IdType, view.Id) + ": " + Describe(view));
                 }
@@ -344,8 +351,6 @@ namespace Android.App
             }
             return output.ToString();
         }
-
-        static bool IsInList(View view, View root) { return false; }
 
         static string Describe(View view)
         {

@@ -130,6 +130,19 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
+        public void ALostConnectionKeepsTheRowsAndSaysSo()
+        {
+            using var phone = Open();
+            phone.StopService();
+            string noConnection = "toast: " + phone.String(Resource.String.noInternetConnection);
+
+            Assert.Contains(noConnection, phone.Do("refresh"));
+            Assert.Contains("listView: 3 rows", phone.Screen);
+            Assert.Contains(noConnection, phone.Do("hold 0", "tap ibApproveButton", "yes"));
+            Assert.Contains("listView: 3 rows", phone.Screen);
+        }
+
+        [Fact]
         public void RotatingTheListKeepsItsRows()
         {
             using var phone = Open();

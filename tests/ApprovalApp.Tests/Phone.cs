@@ -77,9 +77,12 @@ namespace ApprovalApp.Tests
 
         public string Activity { get { return Device.Top?.GetType().Name; } }
 
+        /// <summary>Takes the service off the network, as a lost connection would.</summary>
+        public void StopService() { service.StopAsync().Wait(); }
+
         public void Dispose()
         {
-            service.StopAsync().Wait();
+            StopService();
             service.DisposeAsync().AsTask().Wait();
         }
     }
