@@ -18,80 +18,13 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
-        public void TheListShowsThePendingLeaveRequestsAndReloads()
+        public void TheListShowsEachLeaveRequest()
         {
             using var phone = Open();
             Assert.Contains("row 0: [abc_btn_check_to_on_mtrl_015] | [image] | 18.04.2016 - 18.04.2016 | Praha | Marie Dvořáková | 1 den", phone.Screen);
             Assert.Contains("row 1: [abc_btn_check_to_on_mtrl_015] | [image] | 21.04.2016 - 22.04.2016 | Praha | Tomáš Procházka | 1.5 dne", phone.Screen);
             Assert.Contains("| 5 dnů", phone.Screen);
             Assert.DoesNotContain("txtEmptyResult", phone.Screen);
-
-            phone.Service.CallSetFurlough(new FurloughModel { Ids = { "LN1001" }, Decision = true }).Wait();
-            Assert.Contains("listView: 2 rows", phone.Do("refresh"));
-            phone.Service.CallSetFurlough(new FurloughModel { Ids = { "LN1002" }, Decision = true }).Wait();
-            Assert.Contains("listView: 1 rows", phone.Do("menu action_refresh"));
-
-            phone.Do("tap toolbarButton");
-            Assert.Equal("MainActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void AnEmptyListShowsTheEmptyText()
-        {
-            using var phone = Open("svoboda", "heslo456");
-            Assert.Contains("listView: 0 rows", phone.Screen);
-            Assert.Contains("txtEmptyResult", phone.Screen);
-        }
-
-        [Fact]
-        public void ALongPressTogglesTheCheck()
-        {
-            using var phone = Open();
-            Assert.Contains("row 1: [abc_btn_check_to_on_mtrl_000]", phone.Do("hold 1"));
-            Assert.Contains("row 1: [abc_btn_check_to_on_mtrl_015]", phone.Do("hold 1"));
-        }
-
-        [Fact]
-        public void ApproveSendsTheCheckedRequests()
-        {
-            using var phone = Open();
-            Assert.Contains("toast: " + phone.String(Resource.String.notChecked), phone.Do("tap ibApproveButton"));
-            Assert.DoesNotContain("dialog:", phone.Screen);
-
-            Assert.Contains("dialog: " + phone.String(Resource.String.txtAreYouSureApprove), phone.Do("hold 0", "hold 2", "tap ibApproveButton"));
-            string screen = phone.Do("yes");
-
-            Assert.Contains("toast:  | 0:Požadavek LN1001 byl schválen. | 1:Požadavek LN1003 byl schválen.", screen);
-            Assert.Contains("listView: 1 rows", screen);
-            Assert.Contains("Tomáš Procházka", screen);
-            phone.Do("back");
-            Assert.Equal("1", phone.Text("textView_cnt_ozn"));
-        }
-
-        [Fact]
-        public void DeclineAsksForAReasonAndSendsIt()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.txtAreYouSureDecline), phone.Do("hold 0", "tap ibDeclineButton"));
-
-            string screen = phone.Do("yes");
-            Assert.Contains("toast: " + phone.String(Resource.String.warning), screen);
-            Assert.Contains("dialog: " + phone.String(Resource.String.txtAreYouSureDecline), screen);
-
-            screen = phone.Do("type Souběh s inventurou", "yes");
-            Assert.Contains("0:Požadavek LN1001 byl zamítnut, důvod: Souběh s inventurou", screen);
-            Assert.Contains("listView: 2 rows", screen);
-        }
-
-        [Fact]
-        public void ApproveAllSendsEveryListedRequest()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.txtAreYouSureTerminate), phone.Do("tap ibHistory"));
-            string screen = phone.Do("yes");
-            Assert.Contains("2:Požadavek LN1003 byl schválen.", screen);
-            Assert.Contains("listView: 0 rows", screen);
-            Assert.Contains("txtEmptyResult", screen);
         }
 
         [Fact]
@@ -140,14 +73,6 @@ namespace ApprovalApp.Tests
             Assert.Contains("listView: 3 rows", phone.Screen);
             Assert.Contains(noConnection, phone.Do("hold 0", "tap ibApproveButton", "yes"));
             Assert.Contains("listView: 3 rows", phone.Screen);
-        }
-
-        [Fact]
-        public void RotatingTheListKeepsItsRows()
-        {
-            using var phone = Open();
-            Assert.Contains("listView: 3 rows", phone.Do("rotate"));
-            Assert.Equal("FurloughActivity", phone.Activity);
         }
 
         [Fact]

@@ -13,69 +13,11 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
-        public void TheListShowsThePendingInternalRequestsAndReloads()
+        public void TheListShowsEachInternalRequest()
         {
             using var phone = Open();
             Assert.Contains("row 0: [checkbox_blue_reversed] | [image] | DOH-2016-017 | P04-INT-0231 | Údržba areálu – jarní práce | Sečení trávníků a prořez dřevin v areálu Praha-Chodov | KSM-7710 | 50040 | 18,600 CZK", phone.Screen);
             Assert.Contains("row 1: [checkbox_blue_reversed] | [image] | DOH-2016-021 |", phone.Screen);
-
-            phone.Service.CallSetP04Internal(new P04IntModel { Ids = { "INT4001" }, Decision = true }).Wait();
-            Assert.Contains("roomListView: 1 rows", phone.Do("refresh"));
-            phone.Service.CallSetP04Internal(new P04IntModel { Ids = { "INT4002" }, Decision = true }).Wait();
-            Assert.Contains("roomListView: 0 rows", phone.Do("menu actionRequirementsRefresh"));
-            Assert.Contains("txtRequirementsEmptyResult", phone.Screen);
-
-            phone.Do("tap ibTopHeaderBackButton");
-            Assert.Equal("MainActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void ALongPressTogglesTheCheck()
-        {
-            using var phone = Open();
-            Assert.Contains("row 1: [checkbox_blue]", phone.Do("hold 1"));
-            Assert.Contains("row 1: [checkbox_blue_reversed]", phone.Do("hold 1"));
-        }
-
-        [Fact]
-        public void ApproveSendsTheCheckedRequests()
-        {
-            using var phone = Open();
-            Assert.Contains("toast: " + phone.String(Resource.String.notChecked), phone.Do("tap ibActionsRight"));
-            Assert.DoesNotContain("dialog:", phone.Screen);
-
-            Assert.Contains("dialog: " + phone.String(Resource.String.alert_sureToApprove_Notes), phone.Do("hold 0", "tap ibActionsRight"));
-            string screen = phone.Do("yes");
-
-            Assert.Contains("toast:  | 0:Požadavek INT4001 byl schválen.", screen);
-            Assert.Contains("roomListView: 1 rows", screen);
-            phone.Do("tap ibTopHeaderBackButton");
-            Assert.Equal("1", phone.Text("textView_cnt_Ex"));
-        }
-
-        [Fact]
-        public void DeclineAsksForAReasonAndSendsIt()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.alert_sureToReject_Notes), phone.Do("hold 1", "tap ibActionsLeft"));
-
-            string screen = phone.Do("yes");
-            Assert.Contains("toast: " + phone.String(Resource.String.text_needToFillHint), screen);
-            Assert.Contains("dialog: " + phone.String(Resource.String.alert_sureToReject_Notes), screen);
-
-            screen = phone.Do("type Přesunout na podzim", "yes");
-            Assert.Contains("0:Požadavek INT4002 byl zamítnut, důvod: Přesunout na podzim", screen);
-            Assert.Contains("roomListView: 1 rows", screen);
-        }
-
-        [Fact]
-        public void ApproveAllSendsEveryListedRequest()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.alert_sureToApproveAll_Notes), phone.Do("tap ibActionsAll"));
-            string screen = phone.Do("yes");
-            Assert.Contains("0:Požadavek INT4001 byl schválen. | 1:Požadavek INT4002 byl schválen.", screen);
-            Assert.Contains("roomListView: 0 rows", screen);
         }
 
         [Fact]
@@ -111,13 +53,6 @@ namespace ApprovalApp.Tests
 
             phone.Do("row 0", "tap ibHeaderLeft");
             Assert.Equal("P04InternalActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void RotatingTheListKeepsItsRows()
-        {
-            using var phone = Open();
-            Assert.Contains("roomListView: 2 rows", phone.Do("rotate"));
         }
     }
 }

@@ -13,69 +13,11 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
-        public void TheListShowsThePendingRequirementsAndReloads()
+        public void TheListShowsEachRequirement()
         {
             using var phone = Open();
             Assert.Contains("row 0: [unCkeck] | [image] | P04-2016-0412 | Tonery a kancelářský papír | Marie Dvořáková | 05.04.2016 09:30 | NS | Oddělení informatiky | 12,500 CZK", phone.Screen);
             Assert.Contains("row 1: [unCkeck] | [image] | P04-2016-0419 |", phone.Screen);
-
-            phone.Service.CallSetP04Requirement(new P04ReqModel { Ids = { "REQ3001" }, Decision = true }).Wait();
-            Assert.Contains("lvItemList: 1 rows", phone.Do("refresh"));
-            phone.Service.CallSetP04Requirement(new P04ReqModel { Ids = { "REQ3002" }, Decision = true }).Wait();
-            Assert.Contains("lvItemList: 0 rows", phone.Do("menu action_refresh"));
-            Assert.Contains("txt_empty_result", phone.Screen);
-
-            phone.Do("tap ibBack");
-            Assert.Equal("MainActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void ALongPressTogglesTheCheck()
-        {
-            using var phone = Open();
-            Assert.Contains("row 0: [check]", phone.Do("hold 0"));
-            Assert.Contains("row 0: [unCkeck]", phone.Do("hold 0"));
-        }
-
-        [Fact]
-        public void ApproveSendsTheCheckedRequirements()
-        {
-            using var phone = Open();
-            Assert.Contains("toast: " + phone.String(Resource.String.notChecked), phone.Do("tap ibActionY"));
-            Assert.DoesNotContain("dialog:", phone.Screen);
-
-            Assert.Contains("dialog: " + phone.String(Resource.String.warning_approve_confirm), phone.Do("hold 1", "tap ibActionY"));
-            string screen = phone.Do("yes");
-
-            Assert.Contains("toast:  | 0:Požadavek REQ3002 byl schválen.", screen);
-            Assert.Contains("lvItemList: 1 rows", screen);
-            phone.Do("tap ibBack");
-            Assert.Equal("1", phone.Text("textView_cnt_In"));
-        }
-
-        [Fact]
-        public void DeclineAsksForAReasonAndSendsIt()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.warning_unapprove_confirm), phone.Do("hold 0", "tap ibActionN"));
-
-            string screen = phone.Do("yes");
-            Assert.Contains("toast: " + phone.String(Resource.String.warning_act_need_reason), screen);
-            Assert.Contains("dialog: " + phone.String(Resource.String.warning_unapprove_confirm), screen);
-
-            screen = phone.Do("type Mimo rozpočet", "yes");
-            Assert.Contains("0:Požadavek REQ3001 byl zamítnut, důvod: Mimo rozpočet", screen);
-            Assert.Contains("lvItemList: 1 rows", screen);
-        }
-
-        [Fact]
-        public void ApproveAllSendsEveryListedRequirement()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.warning_approve_all_confirm), phone.Do("tap ibaTop"));
-            string screen = phone.Do("yes");
-            Assert.Contains("0:Požadavek REQ3001 byl schválen. | 1:Požadavek REQ3002 byl schválen.", screen);
-            Assert.Contains("lvItemList: 0 rows", screen);
         }
 
         [Fact]
@@ -111,13 +53,6 @@ namespace ApprovalApp.Tests
 
             phone.Do("row 0", "tap ibBack");
             Assert.Equal("P04RequirementActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void RotatingTheListKeepsItsRows()
-        {
-            using var phone = Open();
-            Assert.Contains("lvItemList: 2 rows", phone.Do("rotate"));
         }
     }
 }

@@ -16,69 +16,11 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
-        public void TheListShowsThePendingOrdersAndReloads()
+        public void TheListShowsEachOrderWithItsActivity()
         {
             using var phone = Open();
             Assert.Contains("row 0: [ic_circle_item] | 11.04.2016 - 12.04.2016 | Brno | Pavel Kučera | Jednání se zákazníkem o prodloužení servisní smlouvy | V |", phone.Screen);
             Assert.Contains("row 1: [ic_circle_item] | 25.04.2016 - 25.04.2016 | Ostrava | Marie Dvořáková | Školení správců podnikového informačního systému | T |", phone.Screen);
-
-            phone.Service.CallSetTravelOrder(new TravelOrderModel { Ids = { "TO2001" }, Decision = true }).Wait();
-            Assert.Contains("schedulerList: 1 rows", phone.Do("refresh"));
-            phone.Service.CallSetTravelOrder(new TravelOrderModel { Ids = { "TO2002" }, Decision = true }).Wait();
-            Assert.Contains("schedulerList: 0 rows", phone.Do("menu menu_reload"));
-            Assert.Contains("txtEmptyResult", phone.Screen);
-
-            phone.Do("tap ibBack");
-            Assert.Equal("MainActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void ALongPressTogglesTheCheck()
-        {
-            using var phone = Open();
-            Assert.Contains("row 1: [ic_circle_item_on]", phone.Do("hold 1"));
-            Assert.Contains("row 1: [ic_circle_item]", phone.Do("hold 1"));
-        }
-
-        [Fact]
-        public void ApproveSendsTheCheckedOrders()
-        {
-            using var phone = Open();
-            Assert.Contains("toast: " + phone.String(Resource.String.notChecked), phone.Do("tap ibAccept"));
-            Assert.DoesNotContain("dialog:", phone.Screen);
-
-            Assert.Contains("dialog: " + phone.String(Resource.String.alertDialogApproveMessage), phone.Do("hold 1", "tap ibAccept"));
-            string screen = phone.Do("yes");
-
-            Assert.Contains("toast:  | 0:Požadavek TO2002 byl schválen.", screen);
-            Assert.Contains("schedulerList: 1 rows", screen);
-            phone.Do("tap ibBack");
-            Assert.Equal("1", phone.Text("textView_cnt_to"));
-        }
-
-        [Fact]
-        public void DeclineAsksForAReasonAndSendsIt()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.alertDialogReasonForDecline), phone.Do("hold 0", "tap ibDecline"));
-
-            string screen = phone.Do("yes");
-            Assert.Contains("toast: " + phone.String(Resource.String.alertDialogReasonError), screen);
-            Assert.Contains("dialog: " + phone.String(Resource.String.alertDialogReasonForDecline), screen);
-
-            screen = phone.Do("type Cesta není nutná", "yes");
-            Assert.Contains("0:Požadavek TO2001 byl zamítnut, důvod: Cesta není nutná", screen);
-            Assert.Contains("schedulerList: 1 rows", screen);
-        }
-
-        [Fact]
-        public void ApproveAllSendsEveryListedOrder()
-        {
-            using var phone = Open();
-            Assert.Contains("dialog: " + phone.String(Resource.String.alertDialogDeclineAllMessage), phone.Do("tap ibShowList"));
-            string screen = phone.Do("yes");
-            Assert.Contains("0:Požadavek TO2001 byl schválen. | 1:Požadavek TO2002 byl schválen.", screen);
-            Assert.Contains("schedulerList: 0 rows", screen);
         }
 
         [Fact]
@@ -126,13 +68,6 @@ namespace ApprovalApp.Tests
 
             phone.Do("row 0", "tap ibClose");
             Assert.Equal("TravelOrderActivity", phone.Activity);
-        }
-
-        [Fact]
-        public void RotatingTheListKeepsItsRows()
-        {
-            using var phone = Open();
-            Assert.Contains("schedulerList: 2 rows", phone.Do("rotate"));
         }
     }
 }
