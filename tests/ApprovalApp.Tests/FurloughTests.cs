@@ -5,16 +5,15 @@ using Android.Widget;
 using ApprovalAppNS;
 using ApprovalAppNS.cynelor.ln;
 using MobileDataAccess.JSON;
-using MobileDataAccess.Model;
 using Xunit;
 
 namespace ApprovalApp.Tests
 {
     public class FurloughTests
     {
-        static Phone Open(string login = "novak", string password = "heslo123")
+        static Phone Open()
         {
-            return new Phone().Open("loginButton_BtnOznameniLekare", login, password);
+            return new Phone().Open("loginButton_BtnOznameniLekare");
         }
 
         [Fact]

@@ -1,15 +1,14 @@
 using System.Linq;
 using ApprovalAppNS;
-using MobileDataAccess.Model;
 using Xunit;
 
 namespace ApprovalApp.Tests
 {
     public class P04InternalTests
     {
-        static Phone Open(string login = "novak", string password = "heslo123")
+        static Phone Open()
         {
-            return new Phone().Open("loginButton_BtnVnitropodnikovka", login, password);
+            return new Phone().Open("loginButton_BtnVnitropodnikovka");
         }
 
         [Fact]

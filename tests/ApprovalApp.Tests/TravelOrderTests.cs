@@ -3,16 +3,15 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using ApprovalAppNS;
-using MobileDataAccess.Model;
 using Xunit;
 
 namespace ApprovalApp.Tests
 {
     public class TravelOrderTests
     {
-        static Phone Open(string login = "novak", string password = "heslo123")
+        static Phone Open()
         {
-            return new Phone().Open("loginButton_BtnTO", login, password);
+            return new Phone().Open("loginButton_BtnTO");
         }
 
         [Fact]
