@@ -34,11 +34,7 @@ namespace Android.Content
         public string GetStringExtra(string name) { return extras.TryGetValue(name, out var v) ? v : null; }
     }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 }
 
 namespace Android.OS

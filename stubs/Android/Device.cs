@@ -273,7 +273,7 @@ namespace Android.App
                     if (dialog == null) throw new CommandException("no dialog is open");
                     dialog.Dismiss();
                     var handler = verb == "yes" ? dialog.Positive : dialog.Negative;
-                    handler?.Invoke(dialog, new DialogClickEventArgs(verb == "yes" ? -1 : -2));
+                    handler?.Invoke(dialog, new DialogClickEventArgs());
                     return null;
                 case "back":
                     if (OpenDialog != null) OpenDialog.Dismiss();

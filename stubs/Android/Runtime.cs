@@ -20,11 +20,7 @@ namespace Java.Lang
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
     }
 
-    public class Exception : System.Exception
-    {
-        public Exception() { }
-        public Exception(string message) : base(message) { }
-    }
+    public class Exception : System.Exception { }
 
     public interface IRunnable
     {
