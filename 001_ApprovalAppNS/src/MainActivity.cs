@@ -8,6 +8,7 @@ using Android.Support.V7.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
+using ApprovalAppNS.cynelor.Helpers;
 using ApprovalAppNS.cynelor.ln;
 using ApprovalAppNS.cynelor.p04internal;
 using ApprovalAppNS.cynelor.p04requirement;
@@ -227,6 +228,7 @@ namespace ApprovalAppNS
             new Java.Lang.Thread(async () => {
                 AllCollections data = null;
                 VersionApp dataVersion = null;
+                bool isError = false;
 
                 try
                 {
@@ -248,9 +250,11 @@ namespace ApprovalAppNS
                 }
                 catch (Java.Lang.Exception)
                 {
+                    isError = true;
                 }
                 catch (Exception)
                 {
+                    isError = true;
                 }
 
                 RunOnUiThread(() => {
@@ -336,6 +340,13 @@ namespace ApprovalAppNS
                     // stops.
                     swipeContainer.Refreshing = false;
 
+                    // A failed or empty answer is reported, so the zero counters are not taken
+                    // for nothing awaiting approval.
+                    if (isError || data == null)
+                    {
+                        ToastHelper.ShowNoInternetConnection(this);
+                    }
+
                 });
             }).Start();
 
@@ -354,8 +365,8 @@ namespace ApprovalAppNS
         }
 
         /// <summary>
-        /// async void, because it is an event handler. Exceptions other than ExceptionUnauthorize
-        /// escape the handler and are not caught here.
+        /// async void, because it is an event handler, so every exception is caught here: a
+        /// rejected login and a failed connection each show their message.
         /// </summary>
         private async void buttonLogin_Click(object sender, EventArgs e)
         {
@@ -403,6 +414,10 @@ namespace ApprovalAppNS
                 catch (ExceptionUnauthorize)
                 {
                     Toast.MakeText(this, Resource.String.message_err_login_incorect, ToastLength.Long).Show();
+                }
+                catch (Exception)
+                {
+                    Toast.MakeText(this, Resource.String.message_err_connection_not_completed, ToastLength.Long).Show();
                 }
 
                 // The form is restored on every path. After a successful login these fields refer

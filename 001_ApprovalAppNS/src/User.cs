@@ -147,8 +147,8 @@ namespace ApprovalAppNS
 
         }
         /// <summary>
-        /// Restores the identity from a saved UserState. The token is left unchanged and sapid is
-        /// reset to 0 even when ustate.SapId holds a value.
+        /// Restores the identity, SAP id included, from a saved UserState. The token is left
+        /// unchanged.
         /// </summary>
         public bool LoginByUserState(UserState ustate)
         {
@@ -156,7 +156,7 @@ namespace ApprovalAppNS
             lastName = ustate.LastName;
             uid = ustate.UID;
 
-            sapid = 0;
+            sapid = ustate.SapId;
 
             this.logged = true;
 

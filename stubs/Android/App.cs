@@ -171,6 +171,7 @@ namespace Android.App
     {
         Dialog dialog;
         public Dialog Dialog { get { return dialog ??= new Dialog(null); } }
+        public Bundle Arguments { get; set; }
 
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }

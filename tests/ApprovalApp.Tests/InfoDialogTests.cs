@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.App;
 using Android.Views;
@@ -14,12 +15,21 @@ namespace ApprovalApp.Tests
     {
         static string Text(View view, int id) { return view.FindViewById<TextView>(id).Text; }
 
+        /// <summary>The dialog as the framework recreates it after a rotation: a new instance made
+        /// through the parameterless constructor, given the saved arguments.</summary>
+        static T Recreated<T>(T dialog) where T : DialogFragment
+        {
+            var again = (T)Activator.CreateInstance(typeof(T));
+            again.Arguments = dialog.Arguments;
+            return again;
+        }
+
         [Fact]
         public void TheLeaveDialogShowsTheRequestAndReportsApproval()
         {
             using var phone = new Phone();
             var item = new Furlough { ID = "LN1002", Date = "04.04.2016", DepartCis = "50012", Name = "Tomáš Procházka", Start = "21.04.2016", End = "22.04.2016", Days = 1.5, Place = "Praha" };
-            var dialog = new dialog_FurloughInfo(item);
+            var dialog = Recreated(new dialog_FurloughInfo(item));
             int type = 0;
             dialog.mOnDialogValidaceComplete += (sender, e) => type = e.Type;
             dialog.Dialog.Show();
@@ -39,7 +49,7 @@ namespace ApprovalApp.Tests
         {
             using var phone = new Phone();
             var item = new TravelOrder { Id = "TO2001", DepartCis = "50020", Name = "Pavel Kučera", Residence = "Praha 4", Start = "11.04.2016", StartTime = "06:30", End = "12.04.2016", EndTime = "19:45", From = "Praha", To = "Brno", EndTo = "Praha" };
-            var dialog = new dialog_TravelOrderInfo(item);
+            var dialog = Recreated(new dialog_TravelOrderInfo(item));
             int type = 0;
             dialog.mOnDialogValidaceComplete += (sender, e) => type = e.Type;
             dialog.Dialog.Show();

@@ -15,26 +15,26 @@ namespace ApprovalApp.Tests
     public class ListTests
     {
         public record List(string Button, string ListView, string EmptyText, string RefreshItem, string Close, string Counter,
-            string Approve, int ApproveMessage, string Decline, int DeclineMessage, int ReasonMissing, string All, int AllMessage,
+            string Approve, int ApproveMessage, string Decline, int DeclineMessage, int ReasonMissing, string All, int AllMessage, string AllDecided,
             string Unchecked, string Checked, string[] Ids, Func<MobileAPIService, string, Task> Decide);
 
         static readonly Dictionary<string, List> Lists = new Dictionary<string, List>
         {
             ["Furlough"] = new List("loginButton_BtnOznameniLekare", "listView", "txtEmptyResult", "action_refresh", "toolbarButton", "textView_cnt_ozn",
                 "ibApproveButton", Resource.String.txtAreYouSureApprove, "ibDeclineButton", Resource.String.txtAreYouSureDecline, Resource.String.warning,
-                "ibHistory", Resource.String.txtAreYouSureTerminate, "abc_btn_check_to_on_mtrl_015", "abc_btn_check_to_on_mtrl_000",
+                "ibHistory", Resource.String.txtAreYouSureTerminate, "schválen", "abc_btn_check_to_on_mtrl_015", "abc_btn_check_to_on_mtrl_000",
                 new[] { "LN1001", "LN1002", "LN1003" }, (s, id) => s.CallSetFurlough(new FurloughModel { Ids = { id }, Decision = true })),
             ["TravelOrder"] = new List("loginButton_BtnTO", "schedulerList", "txtEmptyResult", "menu_reload", "ibBack", "textView_cnt_to",
                 "ibAccept", Resource.String.alertDialogApproveMessage, "ibDecline", Resource.String.alertDialogReasonForDecline, Resource.String.alertDialogReasonError,
-                "ibShowList", Resource.String.alertDialogDeclineAllMessage, "ic_circle_item", "ic_circle_item_on",
+                "ibShowList", Resource.String.alertDialogDeclineAllMessage, "zamítnut", "ic_circle_item", "ic_circle_item_on",
                 new[] { "TO2001", "TO2002" }, (s, id) => s.CallSetTravelOrder(new TravelOrderModel { Ids = { id }, Decision = true })),
             ["P04Requirement"] = new List("loginButton_BtnLekarskaProhlidka", "lvItemList", "txt_empty_result", "action_refresh", "ibBack", "textView_cnt_In",
                 "ibActionY", Resource.String.warning_approve_confirm, "ibActionN", Resource.String.warning_unapprove_confirm, Resource.String.warning_act_need_reason,
-                "ibaTop", Resource.String.warning_approve_all_confirm, "unCkeck", "check",
+                "ibaTop", Resource.String.warning_approve_all_confirm, "schválen", "unCkeck", "check",
                 new[] { "REQ3001", "REQ3002" }, (s, id) => s.CallSetP04Requirement(new P04ReqModel { Ids = { id }, Decision = true })),
             ["P04Internal"] = new List("loginButton_BtnVnitropodnikovka", "roomListView", "txtRequirementsEmptyResult", "actionRequirementsRefresh", "ibTopHeaderBackButton", "textView_cnt_Ex",
                 "ibActionsRight", Resource.String.alert_sureToApprove_Notes, "ibActionsLeft", Resource.String.alert_sureToReject_Notes, Resource.String.text_needToFillHint,
-                "ibActionsAll", Resource.String.alert_sureToApproveAll_Notes, "checkbox_blue_reversed", "checkbox_blue",
+                "ibActionsAll", Resource.String.alert_sureToApproveAll_Notes, "schválen", "checkbox_blue_reversed", "checkbox_blue",
                 new[] { "INT4001", "INT4002" }, (s, id) => s.CallSetP04Internal(new P04IntModel { Ids = { id }, Decision = true })),
         };
 
@@ -119,14 +119,14 @@ namespace ApprovalApp.Tests
         }
 
         [Theory, MemberData(nameof(Names))]
-        public void ApproveAllSendsEveryListedItem(string name)
+        public void TheAllButtonDecidesEveryListedItem(string name)
         {
             var list = Lists[name];
             using var phone = Open(list);
             Assert.Contains("dialog: " + phone.String(list.AllMessage), phone.Do("tap " + list.All));
             string screen = phone.Do("yes");
 
-            Assert.Contains($"{list.Ids.Length - 1}:Požadavek {list.Ids[^1]} byl schválen.", screen);
+            Assert.Contains($"{list.Ids.Length - 1}:Požadavek {list.Ids[^1]} byl {list.AllDecided}", screen);
             Assert.Contains(Rows(list, 0), screen);
             Assert.Contains(list.EmptyText, screen);
         }

@@ -87,6 +87,21 @@ namespace ApprovalApp.Tests
         }
 
         [Fact]
+        public void ALostConnectionIsReportedOnTheDashboardAndAtLogin()
+        {
+            using var phone = new Phone();
+            phone.LogIn();
+            phone.StopService();
+
+            Assert.Contains("toast: " + phone.String(Resource.String.noInternetConnection), phone.Do("refresh"));
+
+            phone.Do("menu menu_logout");
+            phone.LogIn();
+            Assert.Equal(phone.String(Resource.String.message_err_connection_not_completed), Device.Toasts.Last());
+            Assert.Equal(ViewStates.Visible, phone.View<RelativeLayout>("contentNonLogged_LoginContainer").Visibility);
+        }
+
+        [Fact]
         public void LogoutReturnsToTheFormWithTheLoginNameAndRotatingKeepsIt()
         {
             using var phone = new Phone();
@@ -127,6 +142,15 @@ namespace ApprovalApp.Tests
 
             user.RESTLogin(new AuthorizationJSON { Status = true, SAPId = "abc" });
             Assert.Equal(0, user.SapId);
+        }
+
+        [Fact]
+        public void RestoringAUserStateKeepsItsIdentityAndSapId()
+        {
+            var user = new User(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+            user.LoginByUserState(new UserState { FirstName = "Jan", LastName = "Novák", UID = "novak", SapId = 71105248 });
+            Assert.True(user.Logged);
+            Assert.Equal(("Jan Novák", "novak", 71105248), (user.FullName, user.UID, user.SapId));
         }
 
         [Fact]

@@ -334,8 +334,9 @@ namespace ApprovalAppNS.cynelor.ln
 							isDataOK = true;
 							if (jsInput.Items != null) {
 								// The "as" cast gives null if Items is not a List, and the Count
-								// check below then throws.
-								mItems = jsInput.Items as List<Furlough>;
+								// check below then throws. The list is swapped on the UI thread, ahead
+								// of the callback below, so a tap never reads rows the adapter lacks.
+								RunOnUiThread(() => mItems = jsInput.Items as List<Furlough>);
 							}
 						}
 				} catch (Java.Lang.Exception) {

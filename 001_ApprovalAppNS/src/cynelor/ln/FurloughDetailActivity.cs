@@ -209,8 +209,8 @@ namespace ApprovalAppNS.cynelor.ln
                         isError = true;
                     }
 
-                    // UI work returns to the main thread; success closes the activity, any
-                    // exception keeps it open for a retry.
+                    // UI work returns to the main thread; a decision the server accepted closes
+                    // the activity, an exception or a refused decision keeps it open for a retry.
                     RunOnUiThread(() =>
                     {
                         mProgressBar.Visibility = ViewStates.Invisible;
@@ -223,7 +223,10 @@ namespace ApprovalAppNS.cynelor.ln
                         else
                         {
                             Toast.MakeText(this, result, ToastLength.Long).Show();
-                            this.Finish();
+                            if (isDataOK)
+                            {
+                                this.Finish();
+                            }
                         }
                     });
                 }

@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using MobileDataAccess.JSON;
+using Newtonsoft.Json;
 using System;
 
 namespace ApprovalAppNS.cynelor.ln
@@ -23,11 +24,19 @@ namespace ApprovalAppNS.cynelor.ln
         public event EventHandler<OnDialogFurloughEventArgs> mOnDialogValidaceComplete;
 
         /// <summary>
-        /// The item is held only in a field, not in the fragment arguments, so the fragment needs
-        /// this constructor to be given its item.
+        /// The framework recreates the fragment, after a rotation or a process restore, through
+        /// this constructor and hands the saved arguments back to it.
+        /// </summary>
+        public dialog_FurloughInfo() { }
+
+        /// <summary>
+        /// The item is also kept as JSON in the fragment arguments, so a recreated fragment
+        /// reads it back in OnCreateView.
         /// </summary>
         public dialog_FurloughInfo(Furlough item) {
             mItem = item;
+            Arguments = new Bundle();
+            Arguments.PutString("item", JsonConvert.SerializeObject(item));
 
         }
 
@@ -36,6 +45,7 @@ namespace ApprovalAppNS.cynelor.ln
            
            
             base.OnCreateView(inflater, container, savedInstanceState);
+            mItem = JsonConvert.DeserializeObject<Furlough>(Arguments.GetString("item"));
 
             View view = inflater.Inflate(Resource.Layout.dialog_FurloughInfo_layout, container, false);
 

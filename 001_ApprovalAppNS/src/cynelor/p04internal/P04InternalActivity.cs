@@ -385,8 +385,10 @@ namespace ApprovalAppNS.cynelor.p04internal
                             if (ordersList.Items != null)
                             {
                                 // When Items is not a List<P04Internal> the cast gives null, and
-                                // the null check below then skips the empty label.
-                                mItems = ordersList.Items as List<P04Internal>;
+                                // the null check below then skips the empty label. The list is
+                                // swapped on the UI thread, ahead of the callback below, so a tap
+                                // or a saved state never reads rows the adapter lacks.
+                                this.RunOnUiThread(() => mItems = ordersList.Items as List<P04Internal>);
                             }
                         }
                     }

@@ -255,8 +255,8 @@ namespace ApprovalAppNS.cynelor.p04internal
                         isError = true;
                     }
 
-                    // UI changes must go back to the main thread; on success the activity closes,
-                    // on any exception it stays open so the user can retry.
+                    // UI changes must go back to the main thread; when the server accepts the
+                    // decision the activity closes, otherwise it stays open so the user can retry.
                     RunOnUiThread(() =>
                     {
                         mProgressBar.Visibility = ViewStates.Invisible;
@@ -269,7 +269,10 @@ namespace ApprovalAppNS.cynelor.p04internal
                         else
                         {
                             Toast.MakeText(this, result, ToastLength.Long).Show();
-                            this.Finish();
+                            if (isDataOK)
+                            {
+                                this.Finish();
+                            }
                         }
                     });
                 }

@@ -364,8 +364,10 @@ namespace ApprovalAppNS.cynelor.p04requirement
                         if (obj.Items != null)
                         {
                             // The "as" cast gives null if Items is not a List, and the null check
-                            // on the UI thread below guards against that.
-                            mItems = obj.Items as List<P04Requirement>;
+                            // on the UI thread below guards against that. The list is swapped on
+                            // the UI thread, ahead of that callback, so a tap never reads rows the
+                            // adapter lacks.
+                            this.RunOnUiThread(new System.Action(() => mItems = obj.Items as List<P04Requirement>));
                         }
                     }
                 }

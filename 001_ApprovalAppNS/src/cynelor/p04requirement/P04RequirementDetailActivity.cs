@@ -297,7 +297,7 @@ namespace ApprovalAppNS.cynelor.p04requirement
                     // marshalled back here.
                     this.RunOnUiThread(new System.Action(() =>
                     {
-                        if (mItems.Count == 0)
+                        if (item.Items.Count == 0)
                         {
                             mTxtEmptyResult.Visibility = ViewStates.Visible;
                         }
@@ -312,9 +312,12 @@ namespace ApprovalAppNS.cynelor.p04requirement
                         {
                             Toast.MakeText(this, result, ToastLength.Long)
                               .Show();
-                            // On success the detail screen closes, and the list screen reloads in
-                            // its OnResume.
-                            Finish();
+                            // When the server accepts the decision the detail screen closes, and
+                            // the list screen reloads in its OnResume.
+                            if (isDataOK)
+                            {
+                                Finish();
+                            }
                         }
                     }));
                 });

@@ -231,7 +231,7 @@ namespace ApprovalAppNS.cynelor.to
                         builderDecline.SetPositiveButton(Resource.String.yes, (senderAlert, args) => {
                             try
                             {
-                                callNewThread_SetTravelOrder(true, validaceChecked, "", out outErrorMessage);
+                                callNewThread_SetTravelOrder(false, validaceChecked, "", out outErrorMessage);
                             }
                             catch (ConnectionIntranetException)
                             {
@@ -375,8 +375,10 @@ namespace ApprovalAppNS.cynelor.to
                         if (items.Items != null)
                         {
                             // If the server collection is not a List, the cast yields null and the
-                            // null check below skips the empty-text step.
-                            mItems = items.Items as List<TravelOrder>;
+                            // null check below skips the empty-text step. The list is swapped on
+                            // the UI thread, ahead of the callback below, so a tap never reads rows
+                            // the adapter lacks.
+                            RunOnUiThread(() => mItems = items.Items as List<TravelOrder>);
                         }
                     }
                 }

@@ -348,8 +348,8 @@ namespace ApprovalAppNS.cynelor.to
 
                         if (sizeTask.IsCompleted)
                         {
-                            // isDataOK is set if any item reports success, but only isError
-                            // decides the outcome. Messages from all items are joined with no
+                            // isDataOK is set if any item reports success, and only then does
+                            // the screen close. Messages from all items are joined with no
                             // separator.
                             foreach (JSONReturnSetStatus itemJSON in item.Items)
                             {
@@ -370,8 +370,8 @@ namespace ApprovalAppNS.cynelor.to
                         isError = true;
                     }
 
-                    // Views may be changed only on the UI thread. On success the activity closes;
-                    // on any exception it stays open so the user can try again.
+                    // Views may be changed only on the UI thread. When the server accepts the
+                    // decision the activity closes; otherwise it stays open for another try.
                     RunOnUiThread(() =>
                     {
                         mProgressBar.Visibility = ViewStates.Invisible;
@@ -383,7 +383,10 @@ namespace ApprovalAppNS.cynelor.to
                         else
                         {
                             Toast.MakeText(this, result, ToastLength.Long).Show();
-                            this.Finish();
+                            if (isDataOK)
+                            {
+                                this.Finish();
+                            }
                         }
                     });
                 }).Start();

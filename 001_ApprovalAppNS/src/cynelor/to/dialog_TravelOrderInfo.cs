@@ -3,6 +3,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using MobileDataAccess.JSON;
+using Newtonsoft.Json;
 using System;
 
 
@@ -25,11 +26,19 @@ namespace ApprovalAppNS.cynelor.to
         public event EventHandler<OnDialogTravelOrderEventArgs> mOnDialogValidaceComplete;
 
         /// <summary>
-        /// The order is kept only in this field, so this constructor is the only way the dialog is
-        /// given an order.
+        /// The framework recreates the fragment, after a rotation or a process restore, through
+        /// this constructor and hands the saved arguments back to it.
+        /// </summary>
+        public dialog_TravelOrderInfo() { }
+
+        /// <summary>
+        /// The order is also kept as JSON in the fragment arguments, so a recreated fragment
+        /// reads it back in OnCreateView.
         /// </summary>
         public dialog_TravelOrderInfo(TravelOrder item) {
             mItem = item;
+            Arguments = new Bundle();
+            Arguments.PutString("item", JsonConvert.SerializeObject(item));
 
         }
 
@@ -38,6 +47,7 @@ namespace ApprovalAppNS.cynelor.to
 
 
             base.OnCreateView(inflater, container, savedInstanceState);
+            mItem = JsonConvert.DeserializeObject<TravelOrder>(Arguments.GetString("item"));
 
             View view = inflater.Inflate(Resource.Layout.dialog_TravelOrderInfo_layout, container, false);
 
