@@ -241,7 +241,7 @@ namespace ApprovalAppNS
                         data = dataAll;
                     }
 
-                    Task<VersionApp> sizeTask2 = mobileAPIService.CallGetVesion();
+                    Task<VersionApp> sizeTask2 = mobileAPIService.CallGetVersion();
                     VersionApp dataVersionApp = await sizeTask2;
                     if (sizeTask2.IsCompleted && dataVersionApp != null)
                     {

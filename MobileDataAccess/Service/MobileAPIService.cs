@@ -63,7 +63,7 @@ namespace MobileDataAccess.Service
         /// Returns null when the body fails to deserialize, and also for any non-success status
         /// other than 401. Only 401 throws.
         /// </summary>
-        public async Task<VersionApp> CallGetVesion()
+        public async Task<VersionApp> CallGetVersion()
         {
             VersionApp ret = null;
             // The token goes straight into the path without escaping. A token holding '/' or '?'
@@ -141,7 +141,7 @@ namespace MobileDataAccess.Service
         }
 
         /// <summary>
-        /// Same pattern as CallGetVesion: null on a bad body or a non-401 failure,
+        /// Same pattern as CallGetVersion: null on a bad body or a non-401 failure,
         /// ExceptionUnauthorize on 401.
         /// </summary>
         public async Task<FurloughCollections> CallGetFurlough()

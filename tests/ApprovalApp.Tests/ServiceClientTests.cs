@@ -77,7 +77,7 @@ namespace ApprovalApp.Tests
             await using var server = Answering(200, "<html>není JSON</html>");
             var client = new MobileAPIService(new UnknownUser());
             Assert.Null(await client.CallGetP04Internal());
-            Assert.Null(await client.CallGetVesion());
+            Assert.Null(await client.CallGetVersion());
             Assert.Null(await client.CallSetTravelOrder(new TravelOrderModel()));
             Assert.Null(await new MobileAPIService().Login("novak", "heslo123", new Version(1, 1, 0, 0)));
         }

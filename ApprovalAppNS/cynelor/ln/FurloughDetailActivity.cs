@@ -304,7 +304,7 @@ namespace ApprovalAppNS.cynelor.ln
         /// </summary>
         public class Utility
         {
-            public static void setk(ListView listView)
+            public static void SetListViewHeightBasedOnChildren(ListView listView)
             {
                 IListAdapter listAdapter = listView.Adapter;
                 if (listAdapter == null)

@@ -174,7 +174,7 @@ namespace ApprovalAppNS.cynelor.p04internal
                         {
                             // The confirmation dialog is asynchronous, so this runs after the
                             // handler has already returned.
-                            callNewThread_SetP04Requirement(true, item.ID, "", out outErrorMessage);                            
+                            callNewThread_SetP04Internal(true, item.ID, "", out outErrorMessage);                            
                         }
                         catch (ConnectionIntranetException)
                         {
@@ -205,7 +205,7 @@ namespace ApprovalAppNS.cynelor.p04internal
         /// errorMessage are set before the thread finishes, so they never report the network
         /// result; the outcome is shown by the UI callback.
         /// </summary>
-        private Boolean callNewThread_SetP04Requirement(Boolean decision, String id, String reason, out String errorMessage)
+        private Boolean callNewThread_SetP04Internal(Boolean decision, String id, String reason, out String errorMessage)
         {
             errorMessage = "";
             Boolean isErrorMain = false;
@@ -332,7 +332,7 @@ namespace ApprovalAppNS.cynelor.p04internal
                     }
                     else
                     {
-                        callNewThread_SetP04Requirement(false, id, removeReason, out outErrorMessage);
+                        callNewThread_SetP04Internal(false, id, removeReason, out outErrorMessage);
                     }
                 }
                 catch (ConnectionIntranetException)
@@ -354,7 +354,7 @@ namespace ApprovalAppNS.cynelor.p04internal
         /// </summary>
         public class Utility
         {
-            public static void setk(ListView listView)
+            public static void SetListViewHeightBasedOnChildren(ListView listView)
             {
                 IListAdapter listAdapter = listView.Adapter;
                 if (listAdapter == null)

@@ -156,7 +156,7 @@ namespace ApprovalAppNS.cynelor.p04requirement
         /// </summary>
         public class Utility
         {
-            public static void setk(ListView listView)
+            public static void SetListViewHeightBasedOnChildren(ListView listView)
             {
                 IListAdapter listAdapter = listView.Adapter;  //first get the adapter of the passed ListView...
                 if (listAdapter == null)  // pre-condition

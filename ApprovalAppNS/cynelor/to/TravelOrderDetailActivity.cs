@@ -24,7 +24,7 @@ namespace ApprovalAppNS.cynelor.to
         /// </summary>
         public class Utility
         {
-            public static void setk(ListView listView)
+            public static void SetListViewHeightBasedOnChildren(ListView listView)
             {
                 IListAdapter listAdapter = listView.Adapter;
                 // With no adapter there is nothing to measure, so the layout is left as it is.
