@@ -42,7 +42,7 @@ namespace ApprovalAppNS
 
         EditText mTxtLogin;
         EditText mTxtPass;
-        RelativeLayout mRrLogingContainer;
+        RelativeLayout mRrLoginContainer;
         LinearLayout mLlLoginProcess;
 
         UserState mUserStateClass;
@@ -141,7 +141,7 @@ namespace ApprovalAppNS
 
             mTxtPass = FindViewById<EditText>(Resource.Id.contentNonLogged_TxtPass);
 
-            mRrLogingContainer = FindViewById<RelativeLayout>(Resource.Id.contentNonLogged_LoginContainer);
+            mRrLoginContainer = FindViewById<RelativeLayout>(Resource.Id.contentNonLogged_LoginContainer);
             mLlLoginProcess = FindViewById<LinearLayout>(Resource.Id.content_LoginProcess);
         }
 
@@ -159,7 +159,7 @@ namespace ApprovalAppNS
             mToolbarLogged = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbarWrapper);
             // Created only for a logged-in user. callNewThread_wsGetList depends on it and on
             // swipeContainer, so it must not run before this method.
-            mobileAPIService = new MobileAPIService((IUser)user);
+            mobileAPIService = new MobileAPIService(user);
             swipeContainer = FindViewById<SwipeRefreshLayout>(Resource.Id.logged_swipeRefreshLayout);
             
             // Each call to this method subscribes again, so logging in and out repeatedly piles up
@@ -177,8 +177,8 @@ namespace ApprovalAppNS
             Button btnLn = FindViewById<Button>(Resource.Id.loginButton_BtnOznameniLekare);
             btnLn.Click += (sender, e) =>
             {
-                Intent timeSheetAddIntent = new Intent(this, typeof(FurloughActivity));
-                this.StartActivity(timeSheetAddIntent);
+                Intent furloughIntent = new Intent(this, typeof(FurloughActivity));
+                this.StartActivity(furloughIntent);
             };
 
             Button btnTo = FindViewById<Button>(Resource.Id.loginButton_BtnTO);
@@ -191,18 +191,18 @@ namespace ApprovalAppNS
 
 
 
-            Button btnLoginLekarska = FindViewById<Button>(Resource.Id.loginButton_BtnLekarskaProhlidka);
-            btnLoginLekarska.Click += (sender, e) =>
+            Button btnP04Requirement = FindViewById<Button>(Resource.Id.loginButton_BtnLekarskaProhlidka);
+            btnP04Requirement.Click += (sender, e) =>
             {
-                Intent cashPAlezenkaShortIntent = new Intent(this, typeof(P04RequirementActivity));
-                this.StartActivity(cashPAlezenkaShortIntent);
+                Intent p04RequirementIntent = new Intent(this, typeof(P04RequirementActivity));
+                this.StartActivity(p04RequirementIntent);
             };
 
-            Button btnLoginVnitropodnikovka = FindViewById<Button>(Resource.Id.loginButton_BtnVnitropodnikovka);
-            btnLoginVnitropodnikovka.Click += (sender, e) =>
+            Button btnP04Internal = FindViewById<Button>(Resource.Id.loginButton_BtnVnitropodnikovka);
+            btnP04Internal.Click += (sender, e) =>
             {
-                Intent cashPAlezenkaShortIntent = new Intent(this, typeof(P04InternalActivity));
-                this.StartActivity(cashPAlezenkaShortIntent);
+                Intent p04InternalIntent = new Intent(this, typeof(P04InternalActivity));
+                this.StartActivity(p04InternalIntent);
             };
 
             Version ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -234,19 +234,9 @@ namespace ApprovalAppNS
                 {
                     // The two requests run one after the other. If the first throws, the version
                     // check is skipped, because both share one try block.
-                    Task<AllCollections> sizeTask = mobileAPIService.CallGetAll();
-                    AllCollections dataAll = await sizeTask;
-                    if (sizeTask.IsCompleted && dataAll != null)
-                    {
-                        data = dataAll;
-                    }
+                    data = await mobileAPIService.CallGetAll();
 
-                    Task<VersionApp> sizeTask2 = mobileAPIService.CallGetVersion();
-                    VersionApp dataVersionApp = await sizeTask2;
-                    if (sizeTask2.IsCompleted && dataVersionApp != null)
-                    {
-                        dataVersion = dataVersionApp;
-                    }
+                    dataVersion = await mobileAPIService.CallGetVersion();
                 }
                 catch (Java.Lang.Exception)
                 {
@@ -258,22 +248,22 @@ namespace ApprovalAppNS
                 }
 
                 RunOnUiThread(() => {
-                    TextView txtOznameniLekare = FindViewById<TextView>(Resource.Id.textView_cnt_ozn);
+                    TextView txtFurloughCount = FindViewById<TextView>(Resource.Id.textView_cnt_ozn);
                     TextView txtTravelOrderCount = FindViewById<TextView>(Resource.Id.textView_cnt_to);
-                    TextView txtLekarskaPrahlidka = FindViewById<TextView>(Resource.Id.textView_cnt_In);
-                    TextView txtVnitropodikovka = FindViewById<TextView>(Resource.Id.textView_cnt_Ex);
+                    TextView txtP04RequirementCount = FindViewById<TextView>(Resource.Id.textView_cnt_In);
+                    TextView txtP04InternalCount = FindViewById<TextView>(Resource.Id.textView_cnt_Ex);
 
                     // Counters are reset before filling, so a list that is now empty does not keep
                     // an old number.
-                    txtOznameniLekare.Text = "0";
+                    txtFurloughCount.Text = "0";
                     txtTravelOrderCount.Text = "0";
-                    txtLekarskaPrahlidka.Text = "0";
-                    txtVnitropodikovka.Text = "0";
+                    txtP04RequirementCount.Text = "0";
+                    txtP04InternalCount.Text = "0";
 
-                    txtOznameniLekare.Enabled = false;
+                    txtFurloughCount.Enabled = false;
                     txtTravelOrderCount.Enabled = false;
-                    txtLekarskaPrahlidka.Enabled= false;
-                    txtVnitropodikovka.Enabled = false;
+                    txtP04RequirementCount.Enabled= false;
+                    txtP04InternalCount.Enabled = false;
 
                     if (data != null)
                     {
@@ -281,8 +271,8 @@ namespace ApprovalAppNS
                         // items gives "3" and enabled, while 0 stays "0" and disabled.
                         if (data.Furlough.Items.Count > 0)
                         {
-                            txtOznameniLekare.Text = data.Furlough.Items.Count.ToString();
-                            txtOznameniLekare.Enabled = true;
+                            txtFurloughCount.Text = data.Furlough.Items.Count.ToString();
+                            txtFurloughCount.Enabled = true;
                         }
 
                         if (data.TravelOrder.Items.Count > 0)
@@ -292,13 +282,13 @@ namespace ApprovalAppNS
                         }
                         if (data.P04Requirement.Items.Count > 0)
                         {
-                            txtLekarskaPrahlidka.Text = data.P04Requirement.Items.Count.ToString();
-                            txtLekarskaPrahlidka.Enabled = true;
+                            txtP04RequirementCount.Text = data.P04Requirement.Items.Count.ToString();
+                            txtP04RequirementCount.Enabled = true;
                         }
                         if (data.P04Internal.Items.Count > 0)
                         {
-                            txtVnitropodikovka.Text = data.P04Internal.Items.Count.ToString();
-                            txtVnitropodikovka.Enabled = true;
+                            txtP04InternalCount.Text = data.P04Internal.Items.Count.ToString();
+                            txtP04InternalCount.Enabled = true;
 
                         }
                     }
@@ -378,7 +368,7 @@ namespace ApprovalAppNS
             else { 
                 // The form is hidden while the request is pending, so it cannot be submitted
                 // twice.
-                mRrLogingContainer.Visibility = Android.Views.ViewStates.Invisible;
+                mRrLoginContainer.Visibility = Android.Views.ViewStates.Invisible;
                 mLlLoginProcess.Visibility = Android.Views.ViewStates.Visible;
 
                 Toast.MakeText(this, "Přihlašuji...", ToastLength.Short).Show();
@@ -391,10 +381,10 @@ namespace ApprovalAppNS
                 {
                     var androidVersion = Assembly.GetExecutingAssembly().GetName().Version;
                     // The app version is sent with the credentials.
-                    Task<AuthorizationJSON> sizeTask = mobileAPIService.Login(mTxtLogin.Text, mTxtPass.Text, androidVersion);
-                    AuthorizationJSON data = await sizeTask;
+                    Task<AuthorizationJSON> loginTask = mobileAPIService.Login(mTxtLogin.Text, mTxtPass.Text, androidVersion);
+                    AuthorizationJSON data = await loginTask;
 
-                    if (sizeTask.IsCompleted)
+                    if (loginTask.IsCompleted)
                     {
                         // The dashboard appears only if RESTLogin marked the user as logged in.
                         // Otherwise the form simply returns, with no message.
@@ -422,7 +412,7 @@ namespace ApprovalAppNS
 
                 // The form is restored on every path. After a successful login these fields refer
                 // to views from the old layout.
-                mRrLogingContainer.Visibility = Android.Views.ViewStates.Visible;
+                mRrLoginContainer.Visibility = Android.Views.ViewStates.Visible;
                 mLlLoginProcess.Visibility = Android.Views.ViewStates.Invisible;
             }
             

@@ -184,9 +184,7 @@ namespace ApprovalAppNS
 
                 // A SAPId that is null or not an integer leaves sapid at 0 and throws no error;
                 // for example "71105248" becomes 71105248 and "abc" becomes 0.
-                int sapid2 = 0;
-                int.TryParse(auth.SAPId, out sapid2);
-                sapid = sapid2;
+                int.TryParse(auth.SAPId, out sapid);
             }
 
         }

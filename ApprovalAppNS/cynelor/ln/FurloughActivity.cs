@@ -49,8 +49,7 @@ namespace ApprovalAppNS.cynelor.ln
 			// On recreation the list comes from the saved JSON so it shows at once; on a fresh
 			// start it begins empty and is filled by the server call below.
 			if (bundle != null) {
-				var mItemsSaved = bundle.GetString ("mItemsSaved");
-				mItems = JsonConvert.DeserializeObject<List<Furlough>> (mItemsSaved);
+				mItems = JsonConvert.DeserializeObject<List<Furlough>> (bundle.GetString ("mItemsSaved"));
 			} else {
 				mItems = new List<Furlough> ();
 			}
@@ -141,10 +140,9 @@ namespace ApprovalAppNS.cynelor.ln
 
 		protected override void OnRestoreInstanceState (Bundle savedInstanceState)
 		{
-			var mItemsSaved = savedInstanceState.GetString ("mItemsSaved");
 			// This replaces mItems after OnCreate has already built the adapter on the old list,
 			// so the rows only change once the next load rebuilds the adapter.
-			mItems = JsonConvert.DeserializeObject<List<Furlough>> (mItemsSaved);
+			mItems = JsonConvert.DeserializeObject<List<Furlough>> (savedInstanceState.GetString ("mItemsSaved"));
 
 			base.OnRestoreInstanceState (savedInstanceState);
 		}
@@ -258,9 +256,9 @@ namespace ApprovalAppNS.cynelor.ln
 							model.Ids.Add (item.ID);
 						}
 
-						var jsonIds = mobileAPIService.CallSetFurlough (model);
-						JSONReturnSetCollections jsInput = await jsonIds;
-						if (jsonIds.IsCompleted)
+						var task = mobileAPIService.CallSetFurlough (model);
+						JSONReturnSetCollections jsInput = await task;
+						if (task.IsCompleted)
 						{
 							foreach (JSONReturnSetStatus stats in jsInput.Items) {
 								if (stats.Status) {
@@ -313,7 +311,7 @@ namespace ApprovalAppNS.cynelor.ln
 				ToastHelper.ShowNoInternetConnection (this);
 			}
 
-			return (!isErrorMain) ? true : false;
+			return !isErrorMain;
 		}
 
 
@@ -327,9 +325,9 @@ namespace ApprovalAppNS.cynelor.ln
 
 				try
 				{
-						var sizeTask = mobileAPIService.CallGetFurlough();
-						FurloughCollections jsInput = await sizeTask;
-						if (sizeTask.IsCompleted)
+						var task = mobileAPIService.CallGetFurlough();
+						FurloughCollections jsInput = await task;
+						if (task.IsCompleted)
 						{
 							isDataOK = true;
 							if (jsInput.Items != null) {
@@ -512,7 +510,7 @@ namespace ApprovalAppNS.cynelor.ln
 			// The days value is parsed from its own text; a whole number parses back equal and
 			// gets a count word, anything else (e.g. 1.5) fails, leaves 0 and falls to the else
 			// branch.
-			var converted = (bool)int.TryParse (mItems [position].Days.ToString(), out resultParseInt);
+			int.TryParse (mItems [position].Days.ToString(), out resultParseInt);
 			if (resultParseInt == mItems[position].Days)
 			{
 				submissionDate.Text = mItems[position].Days.ToString();

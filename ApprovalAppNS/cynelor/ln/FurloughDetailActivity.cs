@@ -38,10 +38,9 @@ namespace ApprovalAppNS.cynelor.ln
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            System.String itemAsString = this.Intent.GetStringExtra("item");
             // The leave request arrives as a JSON string in the "item" extra and is deserialized
             // before the views are filled.
-            item = JsonConvert.DeserializeObject<Furlough>(itemAsString);
+            item = JsonConvert.DeserializeObject<Furlough>(this.Intent.GetStringExtra("item"));
             user = (User)this.Application;
             mobileAPIService = new MobileAPIService(user);
 

@@ -186,7 +186,7 @@ namespace ApprovalAppNS.cynelor.p04internal
             if (validaceChecked.Count == 0)
             {
                 // Nothing is selected, so no dialog opens and only this message is shown.
-                outErrorMessage = "ToastHelper.NOT_CHECKED";
+                outErrorMessage = ToastHelper.NOT_CHECKED;
             }
             else
             {
@@ -198,9 +198,9 @@ namespace ApprovalAppNS.cynelor.p04internal
                         ShowAlertDialogWithReasonForOneItem(validaceChecked, Resource.String.alert_sureToReject_Notes);
                         break;
                     case Resource.Id.ibActionsRight:
-                        Android.App.AlertDialog.Builder builderDenny = new Android.App.AlertDialog.Builder(this);
-                        builderDenny.SetMessage(Resource.String.alert_sureToApprove_Notes);
-                        builderDenny.SetPositiveButton(Resource.String.button_yes, (object senderAlert, DialogClickEventArgs args) =>
+                        Android.App.AlertDialog.Builder builderApprove = new Android.App.AlertDialog.Builder(this);
+                        builderApprove.SetMessage(Resource.String.alert_sureToApprove_Notes);
+                        builderApprove.SetPositiveButton(Resource.String.button_yes, (object senderAlert, DialogClickEventArgs args) =>
                         {
                             try
                             {
@@ -215,10 +215,10 @@ namespace ApprovalAppNS.cynelor.p04internal
                             }
 
                         });
-                        builderDenny.SetNegativeButton(Resource.String.button_no, (object senderAlert, DialogClickEventArgs args) =>
+                        builderApprove.SetNegativeButton(Resource.String.button_no, (object senderAlert, DialogClickEventArgs args) =>
                         {
                         });
-                        builderDenny.Create().Show();
+                        builderApprove.Create().Show();
                         break;
                     case Resource.Id.ibActionsAll:
                         Android.App.AlertDialog.Builder builderApproveAll = new Android.App.AlertDialog.Builder(this);
@@ -277,10 +277,10 @@ namespace ApprovalAppNS.cynelor.p04internal
                             {
                                 validace.Ids.Add(item.ID);
                             }
-                            var sizeTask = mobileAPIService.CallSetP04Internal(validace);
-                            JSONReturnSetCollections statusList = await sizeTask;
+                            var task = mobileAPIService.CallSetP04Internal(validace);
+                            JSONReturnSetCollections statusList = await task;
 
-                            if (sizeTask.IsCompleted)
+                            if (task.IsCompleted)
                             {
                                 foreach (JSONReturnSetStatus item in statusList.Items)
                                 {
@@ -292,7 +292,7 @@ namespace ApprovalAppNS.cynelor.p04internal
                                     }
                                     // Each line is the item's index in the reply and its message,
                                     // collected into one toast.
-                                    result = result + "\n" + (int)statusList.Items.IndexOf(item) + ":" + item.Message;
+                                    result = result + "\n" + statusList.Items.IndexOf(item) + ":" + item.Message;
                                 }
                             }
                         }
@@ -374,10 +374,10 @@ namespace ApprovalAppNS.cynelor.p04internal
                     bool isDataOK = false;
                     try
                     {
-                        var sizeTask = mobileAPIService.CallGetP04Internal();
-                        var ordersList = await sizeTask;
+                        var task = mobileAPIService.CallGetP04Internal();
+                        var ordersList = await task;
 
-                        if (sizeTask.IsCompleted)
+                        if (task.IsCompleted)
                         {
                             isDataOK = true;
                             // A reply without items keeps the previous list, so a failed or empty

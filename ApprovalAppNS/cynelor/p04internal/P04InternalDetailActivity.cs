@@ -42,8 +42,7 @@ namespace ApprovalAppNS.cynelor.p04internal
             base.OnCreate(bundle);
             // The request arrives as a JSON string in the "item" extra; deserialization runs
             // before any view is filled, so FillInfo and the header can read item directly.
-            System.String itemAsString = this.Intent.GetStringExtra("item");
-            item = JsonConvert.DeserializeObject<P04Internal>(itemAsString);
+            item = JsonConvert.DeserializeObject<P04Internal>(this.Intent.GetStringExtra("item"));
             // The Application object is cast to User; the service is built from it so calls carry
             // that user.
             user = (User)this.Application;

@@ -10,7 +10,7 @@ using System.Linq;
 namespace ApprovalAppNS.cynelor.p04internal
 {
     /// <summary>
-    /// Adapter for the purchase-request list that also tracks a checked flag per position.
+    /// Adapter for the internal-request list that also tracks a checked flag per position.
     /// </summary>
     class P04InternalListViewAdapter : BaseAdapter<MobileDataAccess.JSON.P04Internal>
     {

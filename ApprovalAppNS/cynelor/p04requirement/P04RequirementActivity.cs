@@ -150,8 +150,7 @@ namespace ApprovalAppNS.cynelor.p04requirement
 
         void mToolbarLogged_MenuItemClick(object sender, Android.Support.V7.Widget.Toolbar.MenuItemClickEventArgs e)
         {
-            int id = e.Item.ItemId;
-            switch (id)
+            switch (e.Item.ItemId)
             {
                 case Resource.Id.action_refresh:
                     // Posted so the refresh starts from the message queue, like the first load.
@@ -181,16 +180,16 @@ namespace ApprovalAppNS.cynelor.p04requirement
             if (validaceChecked.Count == 0)
             {
                 //not checked
-                outErrorMessage = "ToastHelper.NOT_CHECKED";
+                outErrorMessage = ToastHelper.NOT_CHECKED;
             }
             else
             {
                 switch (btn.Id)
                 {
                     case Resource.Id.ibActionY:
-                        AlertDialog.Builder alertUserPass1 = new AlertDialog.Builder(this);
-                        alertUserPass1.SetMessage(Resource.String.warning_approve_confirm);
-                        alertUserPass1.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
+                        AlertDialog.Builder alertApprove = new AlertDialog.Builder(this);
+                        alertApprove.SetMessage(Resource.String.warning_approve_confirm);
+                        alertApprove.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
                         {
 
                             try
@@ -204,17 +203,17 @@ namespace ApprovalAppNS.cynelor.p04requirement
                                 ToastHelper.ShowNoInternetConnection(this);
                             }
                         });
-                        alertUserPass1.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
+                        alertApprove.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
                         {
 
                         });
-                        Dialog dialog1 = alertUserPass1.Create();
+                        Dialog dialog1 = alertApprove.Create();
                         dialog1.Show();
                         break;
                     case Resource.Id.ibaTop:
-                        AlertDialog.Builder alertUserPassAll = new AlertDialog.Builder(this);
-                        alertUserPassAll.SetMessage(Resource.String.warning_approve_all_confirm);
-                        alertUserPassAll.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
+                        AlertDialog.Builder alertApproveAll = new AlertDialog.Builder(this);
+                        alertApproveAll.SetMessage(Resource.String.warning_approve_all_confirm);
+                        alertApproveAll.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
                         {
 
                             try
@@ -226,11 +225,11 @@ namespace ApprovalAppNS.cynelor.p04requirement
                                 ToastHelper.ShowNoInternetConnection(this);
                             }
                         });
-                        alertUserPassAll.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
+                        alertApproveAll.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
                         {
 
                         });
-                        Dialog dialogAll = alertUserPassAll.Create();
+                        Dialog dialogAll = alertApproveAll.Create();
                         dialogAll.Show();
                         break;
                     case Resource.Id.ibActionN:
@@ -271,9 +270,9 @@ namespace ApprovalAppNS.cynelor.p04requirement
                             model.Ids.Add(item.ID);
                         }
 
-                        System.Threading.Tasks.Task<JSONReturnSetCollections> sizeTask = mobileAPIService.CallSetP04Requirement(model);
-                        JSONReturnSetCollections obj = await sizeTask;
-                        if (sizeTask.IsCompleted)
+                        System.Threading.Tasks.Task<JSONReturnSetCollections> task = mobileAPIService.CallSetP04Requirement(model);
+                        JSONReturnSetCollections obj = await task;
+                        if (task.IsCompleted)
                         {
                             foreach (var item in obj.Items)
                             {
@@ -355,9 +354,9 @@ namespace ApprovalAppNS.cynelor.p04requirement
                 bool isDataOK = false;
                 try
                 {
-                    System.Threading.Tasks.Task<P04RequirementCollections> sizeTask = mobileAPIService.CallGetP04Requirement();
-                    P04RequirementCollections obj = await sizeTask;
-                    if (sizeTask.IsCompleted)
+                    System.Threading.Tasks.Task<P04RequirementCollections> task = mobileAPIService.CallGetP04Requirement();
+                    P04RequirementCollections obj = await task;
+                    if (task.IsCompleted)
                     {
                         isDataOK = true;
                         // A null item list keeps the previous list.

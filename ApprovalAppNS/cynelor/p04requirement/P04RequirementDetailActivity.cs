@@ -209,10 +209,10 @@ namespace ApprovalAppNS.cynelor.p04requirement
             switch (btn.Id)
             {
                 case Resource.Id.ibActionY:
-                    AlertDialog.Builder alertUserPass1 = new AlertDialog.Builder(this);
-                    alertUserPass1.SetMessage(Resource.String.warning_approve_confirm);
+                    AlertDialog.Builder alertApprove = new AlertDialog.Builder(this);
+                    alertApprove.SetMessage(Resource.String.warning_approve_confirm);
                     // The request is sent only after the user confirms in the dialog.
-                    alertUserPass1.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
+                    alertApprove.SetPositiveButton(Resource.String.yes, (senderAlert, args) =>
                     {
                         try
                         {
@@ -224,11 +224,11 @@ namespace ApprovalAppNS.cynelor.p04requirement
                             ToastHelper.ShowNoInternetConnection(this);
                         }
                     });
-                    alertUserPass1.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
+                    alertApprove.SetNegativeButton(Resource.String.no, (senderAlert, args) =>
                     {
 
                     });
-                    Dialog dialog1 = alertUserPass1.Create();
+                    Dialog dialog1 = alertApprove.Create();
                     dialog1.Show();
                     break;
                 case Resource.Id.ibActionN:
@@ -269,19 +269,19 @@ namespace ApprovalAppNS.cynelor.p04requirement
                         // there is always exactly one.
                         model.Ids.Add(id);
 
-                        System.Threading.Tasks.Task<JSONReturnSetCollections> sizeTask = mobileAPIService.CallSetP04Requirement(model);
-                        JSONReturnSetCollections obj = await sizeTask;
-                        if (sizeTask.IsCompleted)
+                        System.Threading.Tasks.Task<JSONReturnSetCollections> task = mobileAPIService.CallSetP04Requirement(model);
+                        JSONReturnSetCollections obj = await task;
+                        if (task.IsCompleted)
                         {
-                            foreach (var item in obj.Items)
+                            foreach (var status in obj.Items)
                             {
-                                if (item.Status)
+                                if (status.Status)
                                 {
                                     //ok
                                     isDataOK = true;
                                 }
                                 // Server messages are joined with no separator.
-                                result += item.Message;
+                                result += status.Message;
                             }
                         }
                     }

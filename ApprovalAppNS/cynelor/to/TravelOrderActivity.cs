@@ -63,7 +63,7 @@ namespace ApprovalAppNS.cynelor.to
             }
             
             user = (User)this.Application;
-            mobileAPIService = new MobileAPIService((IUser)user);
+            mobileAPIService = new MobileAPIService(user);
 
             this.SetContentView(Resource.Layout.ProPlanListView);
             
@@ -191,7 +191,7 @@ namespace ApprovalAppNS.cynelor.to
             // message.
             if (validaceChecked.Count == 0)
             {
-                outErrorMessage = "ToastHelper.NOT_CHECKED";
+                outErrorMessage = ToastHelper.NOT_CHECKED;
             }
             else
             {
@@ -278,10 +278,10 @@ namespace ApprovalAppNS.cynelor.to
                         {
                             model.Ids.Add(to.Id);
                         }
-                        Task<JSONReturnSetCollections> sizeTask = mobileAPIService.CallSetTravelOrder(model);
+                        Task<JSONReturnSetCollections> task = mobileAPIService.CallSetTravelOrder(model);
 
-                        JSONReturnSetCollections items = await sizeTask;
-                        if (sizeTask.IsCompleted)
+                        JSONReturnSetCollections items = await task;
+                        if (task.IsCompleted)
                         {
                             foreach (JSONReturnSetStatus jsr in items.Items)
                             {
@@ -364,10 +364,10 @@ namespace ApprovalAppNS.cynelor.to
                 bool isDataOK = false;
                 try
                 {
-                    Task<TravelOrderCollections> sizeTask = mobileAPIService.CallGetTravelOrder();
+                    Task<TravelOrderCollections> task = mobileAPIService.CallGetTravelOrder();
 
-                    TravelOrderCollections items = await sizeTask;
-                    if (sizeTask.IsCompleted)
+                    TravelOrderCollections items = await task;
+                    if (task.IsCompleted)
                     {
                         isDataOK = true;
                         // A null list from the server leaves the previous items in place rather

@@ -342,16 +342,16 @@ namespace ApprovalAppNS.cynelor.to
 
                         // Sends a single-item decision: true means approve, and false means reject
                         // with the given reason.
-                        var sizeTask = mobileAPIService.CallSetTravelOrder(tModel);
+                        var task = mobileAPIService.CallSetTravelOrder(tModel);
 
-                        JSONReturnSetCollections item = await sizeTask;
+                        JSONReturnSetCollections results = await task;
 
-                        if (sizeTask.IsCompleted)
+                        if (task.IsCompleted)
                         {
                             // isDataOK is set if any item reports success, and only then does
                             // the screen close. Messages from all items are joined with no
                             // separator.
-                            foreach (JSONReturnSetStatus itemJSON in item.Items)
+                            foreach (JSONReturnSetStatus itemJSON in results.Items)
                             {
                                 if (itemJSON.Status)
                                 {
